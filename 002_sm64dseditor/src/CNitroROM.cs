@@ -152,7 +152,7 @@ public class CNitroROM
 		if (m_ObjectNames == null)
 		{
 			m_ObjectNames = new string[512];
-			string file = Path.Combine (Path.GetDirectoryName (typeof (CNitroROM).Assembly.Location), "objectnames.txt");
+			string file = Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "objectnames.txt");
 			foreach (string line in File.ReadAllLines (file))
 			{
 				string[] parts = line.Split (new char[] { ' ' }, 2);

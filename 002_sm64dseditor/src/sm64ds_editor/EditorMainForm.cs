@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using OpenTK;
 using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL;
+using PixelFormat = System.Drawing.Imaging.PixelFormat;
 
 namespace sm64ds_editor
 {
@@ -1553,6 +1554,7 @@ namespace sm64ds_editor
 			var wnd = new LevelSettingsForm (m_LevelSettings);
 
 			wnd.ShowDialog (this);
+			Invalidate ();
 		}
 		#endregion
 
