@@ -6,14 +6,10 @@ using System.Text;
 /// </summary>
 public class CNitroFile
 {
-	public CNitroROM m_ROM;
-	public ushort m_ID;
 	public byte[] m_Data;
 
 	public CNitroFile (CNitroROM rom, ushort id)
 	{
-		m_ROM = rom;
-		m_ID = id;
 		m_Data = rom.ExtractFile (id);
 	}
 

@@ -9,7 +9,7 @@ using System.Text;
 /// </summary>
 public class CNitroROM
 {
-	public string m_Path;
+	private string m_Path;
 	private FileStream m_RW;
 	private uint m_FNTOffset, m_FATOffset, m_OverlayTableOffset, m_OverlayTableSize;
 	private string[] m_ObjectNames;
