@@ -4,20 +4,22 @@ using System.Text;
 
 /// <summary>
 /// A DS ROM file: its file name table (FNT), file allocation table (FAT) and ARM9 overlay table,
-/// whose offsets and sizes the header holds at 0x40-0x57. Reads open the file for each call; a
-/// save runs between BeginRW and EndRW, which hold the file open for writing.
+/// whose offsets and sizes the header holds at 0x40-0x57. Reads open the file for each call, so
+/// the tables are read as one block; a save runs between BeginRW and EndRW, which hold the file
+/// open for writing.
 /// </summary>
 public class CNitroROM
 {
 	private string m_Path;
 	private FileStream m_RW;
-	private uint m_FNTOffset, m_FATOffset, m_OverlayTableOffset, m_OverlayTableSize;
+	private uint m_FNTOffset, m_FNTSize, m_FATOffset, m_OverlayTableOffset, m_OverlayTableSize;
 	private string[] m_ObjectNames;
 
 	public CNitroROM (string path)
 	{
 		m_Path = path;
 		m_FNTOffset = Read32 (0x40);
+		m_FNTSize = Read32 (0x44);
 		m_FATOffset = Read32 (0x48);
 		m_OverlayTableOffset = Read32 (0x50);
 		m_OverlayTableSize = Read32 (0x54);
@@ -97,10 +99,11 @@ public class CNitroROM
 	/// </summary>
 	public uint GetOverlayEntryOffset (uint id)
 	{
-		for (uint offs = m_OverlayTableOffset; offs < m_OverlayTableOffset + m_OverlayTableSize; offs += 32)
+		byte[] table = ReadBlock (m_OverlayTableOffset, (int) m_OverlayTableSize);
+		for (int offs = 0; offs + 32 <= table.Length; offs += 32)
 		{
-			if (Read32 (offs) == id)
-				return offs;
+			if (BitConverter.ToUInt32 (table, offs) == id)
+				return m_OverlayTableOffset + (uint) offs;
 		}
 		throw new Exception (String.Format ("Overlay {0} is not in the ROM.", id));
 	}
@@ -113,23 +116,24 @@ public class CNitroROM
 	/// </summary>
 	public ushort GetFileIDFromName (string name)
 	{
+		byte[] fnt = ReadBlock (m_FNTOffset, (int) m_FNTSize);
 		string[] parts = name.Split ('/');
-		uint dir = 0;
+		int dir = 0;
 		for (int i = 0; i < parts.Length; i++)
 		{
-			uint offs = m_FNTOffset + Read32 (m_FNTOffset + dir*8);
-			ushort fileid = (ushort) Read32 (m_FNTOffset + dir*8 + 4);
+			int offs = (int) BitConverter.ToUInt32 (fnt, dir*8);
+			ushort fileid = BitConverter.ToUInt16 (fnt, dir*8 + 4);
 			bool found = false;
-			for (byte len = ReadBlock (offs, 1)[0]; len != 0 && !found; len = ReadBlock (offs, 1)[0])
+			for (byte len = fnt[offs]; len != 0 && !found; len = fnt[offs])
 			{
-				string entry = Encoding.ASCII.GetString (ReadBlock (offs + 1, len & 0x7F));
-				offs += 1 + (uint) (len & 0x7F);
+				string entry = Encoding.ASCII.GetString (fnt, offs + 1, len & 0x7F);
+				offs += 1 + (len & 0x7F);
 				bool isdir = (len & 0x80) != 0;
 				found = entry == parts[i] && isdir == (i < parts.Length - 1);
 				if (isdir)
 				{
 					if (found)
-						dir = (uint) (BitConverter.ToUInt16 (ReadBlock (offs, 2), 0) & 0xFFF);
+						dir = BitConverter.ToUInt16 (fnt, offs) & 0xFFF;
 					offs += 2;
 				}
 				else if (found)
