@@ -10,7 +10,6 @@ public class CGLG_BMDPart : IGLGeometry, IDisposable
 {
 	private int m_TexID;
 	private bool m_Translucent;
-	private bool m_Picking;
 
 	public CGLG_BMDPart (CClientStateCache cscache, float scale, CBMD.CMatPolyPair pair)
 		: base (cscache)
@@ -83,16 +82,6 @@ public class CGLG_BMDPart : IGLGeometry, IDisposable
 		m_CSCache.SetClientState (false, false, false, false);
 		GL.BindTexture (TextureTarget.Texture2D, m_Picking ? 0 : m_TexID);
 		GL.CallList (m_NormalDL + (m_Picking ? 1u : 0u));
-	}
-
-	/// <summary>
-	/// Draws the polygons in the current colour, untextured, while the part is toggled on.
-	/// </summary>
-	public void RenderPicking ()
-	{
-		m_Picking = true;
-		Render ();
-		m_Picking = false;
 	}
 
 	public void Dispose ()

@@ -14,7 +14,6 @@ public class CGLG_ObjList : IGLGeometry, IDisposable
 	private List<IPositionedObject> m_Objects;
 	private uint m_Color;
 	private int m_Count;
-	private bool m_Picking;
 
 	public CGLG_ObjList (CClientStateCache cscache, List<IPositionedObject> objects, uint color)
 		: base (cscache)
@@ -82,17 +81,6 @@ public class CGLG_ObjList : IGLGeometry, IDisposable
 	public override bool IsTranslucent ()
 	{
 		return false;
-	}
-
-	/// <summary>
-	/// Draws the cubes in their picking colours; like Render, only while toggled on. The caller
-	/// turns blending, dithering and textures off for that pass.
-	/// </summary>
-	public void RenderPicking ()
-	{
-		m_Picking = true;
-		Render ();
-		m_Picking = false;
 	}
 
 	public override void RenderActually ()

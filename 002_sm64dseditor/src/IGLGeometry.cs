@@ -1,6 +1,6 @@
 /// <summary>
 /// Base of every piece that the 3D view draws. A piece draws only while it is toggled on; it
-/// starts off.
+/// starts off. The picking pass draws through RenderPicking, during which m_Picking is set.
 /// </summary>
 public abstract class IGLGeometry
 {
@@ -9,6 +9,7 @@ public abstract class IGLGeometry
 	protected uint[] m_VBOID;
 	protected uint m_NormalDL;
 	protected bool m_Fallback;
+	protected bool m_Picking;
 	private bool m_Enabled;
 
 	public IGLGeometry (CClientStateCache cscache)
@@ -30,5 +31,12 @@ public abstract class IGLGeometry
 	{
 		if (m_Enabled)
 			RenderActually ();
+	}
+
+	public void RenderPicking ()
+	{
+		m_Picking = true;
+		Render ();
+		m_Picking = false;
 	}
 }

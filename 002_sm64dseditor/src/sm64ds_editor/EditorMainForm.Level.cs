@@ -129,9 +129,9 @@ namespace sm64ds_editor
 			GL.LoadMatrix (ref m_CamMatrix);
 			GL.Color4 ((byte) 255, (byte) 255, (byte) 255, (byte) 255);
 			foreach (IGLGeometry geo in m_OLevelGeometry)
-				((CGLG_BMDPart) geo).RenderPicking ();
+				geo.RenderPicking ();
 			foreach (IGLGeometry geo in m_TLevelGeometry)
-				((CGLG_BMDPart) geo).RenderPicking ();
+				geo.RenderPicking ();
 			foreach (CGLG_ObjList cubes in ShownCubes ())
 				cubes.RenderPicking ();
 			GL.ReadPixels (m_MouseCoords.X - 1, glc3DView.Height - m_MouseCoords.Y - 2, 3, 3,
