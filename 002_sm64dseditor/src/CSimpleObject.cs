@@ -18,9 +18,7 @@ public class CSimpleObject : IPositionedObject
 		m_ObjectID = (ushort) (word & 0x1FF);
 		m_Params[0] = (ushort) ((word >> 9) & 0xF);
 		m_Params[1] = (ushort) (word >> 13);
-		XPos = (short) ovl.Read16 (offset + 2)/1000f;
-		YPos = (short) ovl.Read16 (offset + 4)/1000f;
-		ZPos = (short) ovl.Read16 (offset + 6)/1000f;
+		ReadPosition ();
 	}
 
 	public override MapObjectType GetObjType ()
@@ -31,8 +29,6 @@ public class CSimpleObject : IPositionedObject
 	public override void SaveChanges ()
 	{
 		m_Overlay.Write16 (m_Offset, (ushort) (m_ObjectID | m_Params[0] << 9 | m_Params[1] << 13));
-		m_Overlay.Write16 (m_Offset + 2, ToS16 (XPos, 1000));
-		m_Overlay.Write16 (m_Offset + 4, ToS16 (YPos, 1000));
-		m_Overlay.Write16 (m_Offset + 6, ToS16 (ZPos, 1000));
+		SavePosition ();
 	}
 }

@@ -21,9 +21,7 @@ public class CStdObject : IPositionedObject
 		ushort word = ovl.Read16 (offset);
 		m_ObjectID = (ushort) (word & 0x1FF);
 		m_KeptBits = (ushort) (word & 0xFE00);
-		XPos = (short) ovl.Read16 (offset + 2)/1000f;
-		YPos = (short) ovl.Read16 (offset + 4)/1000f;
-		ZPos = (short) ovl.Read16 (offset + 6)/1000f;
+		ReadPosition ();
 		YRot = (short) ovl.Read16 (offset + 8)/4096f;
 		for (uint i = 0; i < 3; i++)
 			m_Params[i] = ovl.Read16 (offset + 0xA + i*2);
@@ -37,9 +35,7 @@ public class CStdObject : IPositionedObject
 	public override void SaveChanges ()
 	{
 		m_Overlay.Write16 (m_Offset, (ushort) (m_KeptBits | m_ObjectID));
-		m_Overlay.Write16 (m_Offset + 2, ToS16 (XPos, 1000));
-		m_Overlay.Write16 (m_Offset + 4, ToS16 (YPos, 1000));
-		m_Overlay.Write16 (m_Offset + 6, ToS16 (ZPos, 1000));
+		SavePosition ();
 		// YRot * 4096 rounds to 32768 just below 8: the cast wraps it to -32768, the same angle.
 		m_Overlay.Write16 (m_Offset + 8, (ushort) (int) Math.Round (YRot*4096));
 		for (uint i = 0; i < 3; i++)

@@ -121,6 +121,23 @@ public abstract class IPositionedObject
 	}
 
 	/// <summary>
+	/// Both kinds keep X, Y and Z at +2, +4 and +6 of their record, in signed thousandths.
+	/// </summary>
+	protected void ReadPosition ()
+	{
+		XPos = (short) m_Overlay.Read16 (m_Offset + 2)/1000f;
+		YPos = (short) m_Overlay.Read16 (m_Offset + 4)/1000f;
+		ZPos = (short) m_Overlay.Read16 (m_Offset + 6)/1000f;
+	}
+
+	protected void SavePosition ()
+	{
+		m_Overlay.Write16 (m_Offset + 2, ToS16 (XPos, 1000));
+		m_Overlay.Write16 (m_Offset + 4, ToS16 (YPos, 1000));
+		m_Overlay.Write16 (m_Offset + 6, ToS16 (ZPos, 1000));
+	}
+
+	/// <summary>
 	/// A value in the record's signed 16-bit units, clamped to that range.
 	/// </summary>
 	protected static ushort ToS16 (float value, float scale)
