@@ -697,11 +697,11 @@ namespace ff3
 			this.lstLine.Items.Clear();
 			string text2 = this.txbThai.Text.Trim();
 			string text = "";
-			// Splitting on '\r' alone leaves the '\n' at the start of every later line, and it
-			// counts toward that line's length. For example, "ab\r\ncd" gives lengths 2 and 3.
-			string[] array = text2.Split(new char[]
+			// Lines end in "\r\n" (Windows) or "\n" alone (a line typed under Mono); a line's
+			// length counts only its characters. For example, "ab\r\ncd" gives lengths 2 and 2.
+			string[] array = text2.Replace("\r\n", "\n").Split(new char[]
 			{
-				'\r'
+				'\n'
 			});
 			// The line count is checked before any length, so a text over the line limit reports
 			// no lengths.
