@@ -77,6 +77,11 @@ public class FrmEditFontTests : IDisposable
 			SameBits ((Image) t.Rows[r]["img10"], 10, 12, b10, 0x4B + r * 15);
 		}
 		Shows (0);
+		// Mono makes an image column for a bound column only when its type is Bitmap.
+		var grid = Ui.Get<DataGridView> (f, "dgvMain");
+		Assert.IsType<DataGridViewImageColumn> (grid.Columns[2]);
+		Assert.IsType<DataGridViewImageColumn> (grid.Columns[3]);
+		Assert.Same (t.Rows[1]["img10"], grid[3, 1].Value);
 	}
 
 	[Fact]
@@ -145,6 +150,11 @@ public class FrmEditFontTests : IDisposable
 	public void Update_PutsBothGlyphsIntoTheBuffersAndRowImages ()
 	{
 		Load (p8, p10);
+		// Update at once, with no row clicked: under Mono only Load makes row 0 current.
+		Press (Cell (U (8), 0));
+		Ui.Click (f, "btnUpdate_Click");
+		b8[0x44] ^= 0x80;
+		SameBits ((Image) Rows ().Rows[0]["img8"], 8, 8, b8, 0x44);
 		EditRow5 ();
 		Assert.Equal (b8, Ui.Get<byte[]> (f, "bFont8"));
 		Assert.Equal (b10, Ui.Get<byte[]> (f, "bFont10"));

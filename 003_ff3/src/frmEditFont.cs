@@ -120,6 +120,7 @@ namespace ff3
             // Matches the row shown below, so selecting row 0 afterwards does not reload the
             // editors.
             iCurrRow = 0;
+            dgvMain.CurrentCell = dgvMain[0, 0];
 
             //Show first char image
             ucl8._Gen_Input(bFont8, Convert.ToInt64(dtbMain.Rows[0]["off8"]));
@@ -174,8 +175,8 @@ namespace ff3
             dtsMain.Tables.Add(dtbMain);
             dtbMain.Columns.Add("ascii", typeof(Int16));
             dtbMain.Columns.Add("char", typeof(string));
-            dtbMain.Columns.Add("img8", typeof(Image));
-            dtbMain.Columns.Add("img10", typeof(Image));
+            dtbMain.Columns.Add("img8", typeof(Bitmap));
+            dtbMain.Columns.Add("img10", typeof(Bitmap));
             dtbMain.Columns.Add("off8", typeof(Int64));
             dtbMain.Columns.Add("off10", typeof(Int64));
 
