@@ -182,6 +182,8 @@ public class EditorTests : IDisposable
 		Assert.Equal (0x30, ((ComboBox) Field (1)).SelectedIndex);
 		Assert.Equal (4.5m, ((NumericUpDown) Field (5)).Value);
 		Assert.Same (obj, Ui.Get<IPositionedObject> (Ui.Get<CGLG_ObjSelCube> (f, "m_SelCube"), "m_SelObject"));
+		// Its column, drawn after the cube lists: yellow at alpha 0xD0 over the sky's cyan.
+		Assert.Equal (0x2FFFD0u, Pixel (cx - 150, cy + 233) & 0xFFFFFF);
 
 		Ui.Get<TabControl> (f, "tbcObjTypeTabs").SelectedIndex = 1;
 		Assert.Equal ("0020 - ", Tree ().Nodes[0].Nodes[0].Text);
