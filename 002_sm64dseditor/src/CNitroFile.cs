@@ -13,6 +13,13 @@ public class CNitroFile
 		m_Data = rom.ExtractFile (id);
 	}
 
+	/// <summary>
+	/// For a derived file that loads m_Data itself (CNitroOverlay).
+	/// </summary>
+	protected CNitroFile ()
+	{
+	}
+
 	public byte Read8 (uint offset)
 	{
 		return m_Data[offset];

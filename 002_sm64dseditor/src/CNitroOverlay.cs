@@ -5,12 +5,11 @@ using System;
 /// the overlay ID (+0), RAM address (+4), RAM size (+8), BSS size (+0xC), static init start and end
 /// (+0x10, +0x14), file ID (+0x18) and the compressed size with the compressed flag in bit 24 (+0x1C).
 /// </summary>
-public class CNitroOverlay
+public class CNitroOverlay : CNitroFile
 {
 	public CNitroROM m_ROM;
 	public uint m_ID;
 	public uint m_RAMAddr;
-	public byte[] m_Data;
 	private uint m_EntryOffset;
 	private ushort m_FileID;
 
@@ -81,21 +80,6 @@ public class CNitroOverlay
 			}
 		}
 		return output;
-	}
-
-	public byte Read8 (uint offset)
-	{
-		return m_Data[offset];
-	}
-
-	public ushort Read16 (uint offset)
-	{
-		return BitConverter.ToUInt16 (m_Data, (int) offset);
-	}
-
-	public uint Read32 (uint offset)
-	{
-		return BitConverter.ToUInt32 (m_Data, (int) offset);
 	}
 
 	public void Write8 (uint offset, byte value)
