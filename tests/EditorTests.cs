@@ -198,6 +198,10 @@ public class EditorTests : IDisposable
 		Assert.Equal (1, Ui.Get<TabControl> (f, "tbcObjTypeTabs").SelectedIndex);
 		Assert.Same (Objects ("Simple", 0)[0], Tree ().SelectedNode.Tag);
 		Assert.Equal (0x20, ((ComboBox) Field (1)).SelectedIndex);
+		// The pointer rests on it, so the hover cube is on it too: its column stays yellow
+		// (alpha 0xD0 over the wall's green).
+		Move (cx, cy);
+		Assert.Equal (0x00FFD0u, Pixel (cx, cy + 40) & 0xFFFFFF);
 	}
 
 	[Fact]

@@ -115,7 +115,8 @@ namespace sm64ds_editor
 		/// object cube in the colour of its unique ID, and reads the 3x3 pixels around the mouse
 		/// into m_PickingFrameBuffer (index 4 under the mouse). The visible pass then draws the sky,
 		/// the level (opaque parts before translucent ones), the cubes of the shown star layers and
-		/// the hover and selection cubes.
+		/// the selection and hover cubes. The selection cube comes first, so on an object that is
+		/// both selected and under the pointer it stays yellow.
 		/// </summary>
 		void Render3DMap ()
 		{
@@ -160,8 +161,8 @@ namespace sm64ds_editor
 				geo.Render ();
 			foreach (CGLG_ObjList cubes in ShownCubes ())
 				cubes.Render ();
-			m_HoverCube.Render ();
 			m_SelCube.Render ();
+			m_HoverCube.Render ();
 		}
 
 		/// <summary>
