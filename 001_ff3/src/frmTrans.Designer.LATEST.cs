@@ -731,7 +731,11 @@ namespace ff3
 				MessageBox.Show(text);
 				return;
 			}
-			// The edit is stored only after both limits pass.
+			// The edit is stored only after both limits pass, and only into a loaded row.
+			if (this.dbgMain.CurrentRow == null)
+			{
+				return;
+			}
 			DataRow dataRow = ((DataRowView)this.dbgMain.CurrentRow.DataBoundItem).Row;
 			dataRow["edited_text"] = text2;
 			// Advances to the next row unless the current row is the last one; indexes are
@@ -797,7 +801,12 @@ namespace ff3
 			{
 				try
 				{
-					this.opf.ShowDialog();
+					// A cancelled dialog keeps the last file name: with a file loaded, it must not
+					// reload that file over the edits not yet saved.
+					if (this.opf.ShowDialog() != DialogResult.OK & this.dtb.Rows.Count > 0)
+					{
+						return;
+					}
 					if (!File.Exists(this.opf.FileName))
 					{
 						MessageBox.Show("File .msd is not found");
@@ -993,9 +1002,8 @@ namespace ff3
 					}
 					this.Dup_Byte(ref bSource, ref array, 0L, (long)(bSource.Length - 1), max);
 					// Rewrites the pointer at this entry's table slot with the new start offset,
-					// low byte first. It writes only as many bytes as the value needs, so a value
-					// below 256 writes one byte and leaves the next byte as copied from the
-					// header.
+					// low byte first, in both bytes of the pointer even when the value is below
+					// 256.
 					this.Lont_to_Byte(ref array, Conversions.ToInteger(dataRow["at"]), max);
 					// max is both the next write offset and, at the end, the output length.
 					max += (long)bSource.Length;
@@ -1009,13 +1017,13 @@ namespace ff3
 		}
 
 		/// <summary>
-		/// Writes l into b from iStart in little-endian order. The hex form is padded to an even
-		/// digit count. For example, 0x1A2 becomes "01A2", which writes 0xA2 at iStart and 0x01 at
-		/// iStart+1.
+		/// Writes l into b from iStart in little-endian order. The hex form is padded to at least
+		/// four digits, then to an even digit count. For example, 0x1A2 becomes "01A2", which
+		/// writes 0xA2 at iStart and 0x01 at iStart+1, and 0x2C writes 0x2C and 0x00.
 		/// </summary>
 		private void Lont_to_Byte(ref byte[] b, int iStart, long l)
 		{
-			string text = Conversion.Hex(l);
+			string text = Conversion.Hex(l).PadLeft(4, '0');
 			checked
 			{
 				if (unchecked(text.Length % 2) != 0)
@@ -1218,7 +1226,7 @@ namespace ff3
 						text2 = "";
 					}
 				}
-				if (str.Length != 88 & text3.Length != 56)
+				if (str.Length != 88 | text3.Length != 56)
 				{
 					MessageBox.Show("Length is not correct");
 				}
@@ -1285,6 +1293,13 @@ namespace ff3
 			{
 				if (this.dtb.Rows.Count != 0)
 				{
+					// While the grid sorts there is no current row, and the row at the old index
+					// then holds another text, so the next current row reloads the boxes.
+					if (this.dbgMain.CurrentRow == null)
+					{
+						this.iCurrRow = -1;
+						return;
+					}
 					// iCurrRow remembers the last row shown, so moving between cells of the same
 					// row does not overwrite text still being typed in txbThai.
 					if (this.dbgMain.CurrentRow.Index != this.iCurrRow)
