@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.IO;
@@ -122,8 +123,13 @@ public class FrmEditFontTests : IDisposable
 		Assert.Equal (hex, u._strOut);
 		Assert.Equal (hex, Ui.Get<TextBox> (u, "txbOut").Text);
 		SameBits (u.imgBox.Image, 10, 12, Enumerable.Range (0, 15).Select (i => Convert.ToByte (hex.Substring (i * 2, 2), 16)).ToArray (), 0);
+		// Each Gen releases the picture that it replaces.
+		Image first = u.imgBox.Image;
+		Press (Ui.Get<Button> (u, "Button1"));
+		Assert.Throws<ArgumentException> (() => first.Width);
 
-		Ui.Get<TextBox> (u, "txbIn").Text = "FFC" + new string ('0', 27);
+		// Digits past the 120 cells are left out.
+		Ui.Get<TextBox> (u, "txbIn").Text = "FFC" + new string ('0', 27) + "FF";
 		Press (Ui.Get<Button> (u, "btnInput"));
 		Assert.Equal (Color.Black, Cell (u, 9).BackColor);
 		Assert.Equal (Color.White, Cell (u, 10).BackColor);
@@ -160,6 +166,20 @@ public class FrmEditFontTests : IDisposable
 		Assert.Equal (b10, Ui.Get<byte[]> (f, "bFont10"));
 		SameBits ((Image) Rows ().Rows[5]["img8"], 8, 8, b8, 0x44 + 40);
 		SameBits ((Image) Rows ().Rows[5]["img10"], 10, 12, b10, 0x4B + 75);
+
+		// Sorted from code 255 down, row 5 holds code 250 and the editors show it; Update on row
+		// 1 writes code 254, the last glyph but one.
+		var grid = Ui.Get<DataGridView> (f, "dgvMain");
+		grid.Sort (grid.Columns[0], ListSortDirection.Descending);
+		Shows (211);
+		grid.CurrentCell = grid[0, 1];
+		Press (Cell (U (8), 0));
+		Ui.Click (f, "btnUpdate_Click");
+		b8[0x44 + 215 * 8] ^= 0x80;
+		Assert.Equal (b8, Ui.Get<byte[]> (f, "bFont8"));
+		// Loaded again while sorted, the editors show the first row of the grid, code 255.
+		Load (p8, p10);
+		Shows (216);
 	}
 
 	[Fact]

@@ -21,16 +21,14 @@ namespace ff3
         private void btnFile1_Click(object sender, EventArgs e)
         {
             opf.FileName = "EUREKA8.NFTR";
-            opf.ShowDialog();
-            if (opf.FileName != "")
+            if (opf.ShowDialog() == DialogResult.OK && opf.FileName != "")
                 txbFile1.Text = opf.FileName;
         }
 
         private void btnFile2_Click(object sender, EventArgs e)
         {
             opf.FileName = "EUREKA10.NFTR";
-            opf.ShowDialog();
-            if (opf.FileName !=  "")
+            if (opf.ShowDialog() == DialogResult.OK && opf.FileName !=  "")
                 txbFile2.Text = opf.FileName;
         }
 
@@ -123,8 +121,8 @@ namespace ff3
             dgvMain.CurrentCell = dgvMain[0, 0];
 
             //Show first char image
-            ucl8._Gen_Input(bFont8, Convert.ToInt64(dtbMain.Rows[0]["off8"]));
-            ucl10._Gen_Input(bFont10, Convert.ToInt64(dtbMain.Rows[0]["off10"]));
+            ucl8._Gen_Input(bFont8, Convert.ToInt64(((DataRowView)dgvMain.CurrentRow.DataBoundItem)["off8"]));
+            ucl10._Gen_Input(bFont10, Convert.ToInt64(((DataRowView)dgvMain.CurrentRow.DataBoundItem)["off10"]));
             dgvMain.Refresh();
         }
 
@@ -201,6 +199,13 @@ namespace ff3
         {
             // This event can fire before anything is loaded.
             if (dtbMain.Rows.Count == 0) return;
+            // While the grid sorts there is no current row, and the row at the old index then
+            // holds another character, so the next current row reloads the editors.
+            if (dgvMain.CurrentRow == null)
+            {
+                iCurrRow = -1;
+                return;
+            }
             // The editors are reloaded only when the row changes, so moving between columns of the
             // same row leaves them untouched.
             if (dgvMain.CurrentRow.Index != iCurrRow)
@@ -221,7 +226,7 @@ namespace ff3
         {
             if (dtbMain.Rows.Count <= 0)
                 return;
-            DataRow dr = dtbMain.Rows[dgvMain.CurrentRow.Index];
+            DataRow dr = ((DataRowView)dgvMain.CurrentRow.DataBoundItem).Row;
             byte[] b8, b10;
             imgFont img8, img10;
             b8 = new byte[(iLength8 - 1) + 1];

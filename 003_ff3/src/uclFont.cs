@@ -95,9 +95,8 @@ namespace ff3
 		{
 			short i;
 			string strTxt = mdlFunction.Hex_to_Bin(txbIn.Text.Trim());
-			// Each bit colours the cell with the same index, so the bit string must not be longer
-			// than the cell count.
-			for (i = 0; i <= strTxt.Length - 1; i++) {
+			// Each bit colours the cell with the same index; bits past the last cell are left out.
+			for (i = 0; i <= strTxt.Length - 1 && i < Panel1.Controls.Count; i++) {
 				if (((strTxt.Substring(i, 1)) == "0")) {
 					Panel1.Controls[i].BackColor = Color.White;
 				} else {
@@ -108,7 +107,11 @@ namespace ff3
 		}
 		public void _Gen_Out()
 		{
-			imgBox.Image = Image.FromHbitmap(Gen_Graph().GetHbitmap());
+			// The picture itself is shown, and the one it replaces is released.
+			Image old = imgBox.Image;
+			imgBox.Image = Gen_Graph();
+			if (old != null)
+				old.Dispose();
 			Panel np;
 			string strTxt = "";
 			foreach (Panel np_loopVariable in Panel1.Controls) {
