@@ -917,12 +917,15 @@ namespace sm64ds_editor
 
 					m_LevelOverlay.Write8 (offsobj + 1, (byte)(byNumObjs + 1));
 
-					continue;
+					break;
 				}
 
-				if (addr == 0xFFFFFFFF)
-					throw new Exception ("Failed to add object: no available space found.\nIf you see this, it means Tomas Brenk should get off his lazy fat ass.");
+				if (addr != 0xFFFFFFFF)
+					break;
 			}
+
+			if (addr == 0xFFFFFFFF)
+				throw new Exception ("Failed to add object: no available space found.\nIf you see this, it means Tomas Brenk should get off his lazy fat ass.");
 
 			// if got into here, it means free space found
 			uint offs = objsize[type];
@@ -1551,9 +1554,8 @@ namespace sm64ds_editor
 		/// </summary>
 		void btnLevelSettings_Click (object sender, EventArgs e)
 		{
-			var wnd = new LevelSettingsForm (m_LevelSettings);
-
-			wnd.ShowDialog (this);
+			using (var wnd = new LevelSettingsForm (m_LevelSettings))
+				wnd.ShowDialog (this);
 			Invalidate ();
 		}
 		#endregion
@@ -1567,26 +1569,30 @@ namespace sm64ds_editor
 		void btnSaveLevel_Click (object sender, EventArgs e)
 		{
 			m_ROM.BeginRW ();
-
-			m_LevelSettings.SaveChanges ();
-
-			List<IPositionedObject>[][] lists = new List<IPositionedObject>[3][];
-			lists[0] = m_StdObjects;
-			lists[1] = m_SimpleObjects;
-			lists[2] = m_ExtraObjects;
-
-			foreach (List<IPositionedObject>[] cat in lists)
+			try
 			{
-				for (int i = 0; i < 8; i++)
+				m_LevelSettings.SaveChanges ();
+
+				List<IPositionedObject>[][] lists = new List<IPositionedObject>[3][];
+				lists[0] = m_StdObjects;
+				lists[1] = m_SimpleObjects;
+				lists[2] = m_ExtraObjects;
+
+				foreach (List<IPositionedObject>[] cat in lists)
 				{
-					foreach (IPositionedObject obj in cat[i])
-						obj.SaveChanges ();
+					for (int i = 0; i < 8; i++)
+					{
+						foreach (IPositionedObject obj in cat[i])
+							obj.SaveChanges ();
+					}
 				}
+
+				m_LevelOverlay.SaveChanges ();
 			}
-
-			m_LevelOverlay.SaveChanges ();
-
-			m_ROM.EndRW ();
+			finally
+			{
+				m_ROM.EndRW ();
+			}
 
 			// Update all open editor windows
 			foreach (EditorMainForm form in m_EditorList)
@@ -1690,7 +1696,7 @@ namespace sm64ds_editor
 			float aspectRatio = (float) glc3DView.Width/glc3DView.Height;
 			GL.MatrixMode (MatrixMode.Projection);
 			GL.LoadIdentity ();
-			Matrix4 ProjMtx = Matrix4.CreatePerspectiveFieldOfView ((float) (70*Math.PI/180), aspectRatio, 0.05f, 1000f);
+			Matrix4 ProjMtx = Matrix4.CreatePerspectiveFieldOfView ((float) (70*Math.PI/180), aspectRatio, 0.01f, 1000f);
 			GL.MultMatrix (ref ProjMtx);
 
 			// Compute pixel factors for picking calculations
@@ -2097,8 +2103,11 @@ namespace sm64ds_editor
 				backColor = SystemColors.Window;
 			}
 
-			e.Graphics.FillRectangle (new SolidBrush (backColor), e.Bounds); // clears the node first
-			e.Graphics.DrawString (e.Node.Text, nodeFont, new SolidBrush (foreColor), e.Bounds.X, e.Bounds.Y + 1);
+			using (SolidBrush backBrush = new SolidBrush (backColor), foreBrush = new SolidBrush (foreColor))
+			{
+				e.Graphics.FillRectangle (backBrush, e.Bounds); // clears the node first
+				e.Graphics.DrawString (e.Node.Text, nodeFont, foreBrush, e.Bounds.X, e.Bounds.Y + 1);
+			}
 		}
 
 		private void tbcObjTypeTabs_SelectedIndexChanged (object sender, EventArgs e)
@@ -2270,10 +2279,16 @@ namespace sm64ds_editor
 		                         	PixelFormat.Format32bppArgb,
 		                         	pixels);
 			// The Bitmap wraps the unmanaged buffer without copying it, so the bitmap must be
-			// disposed before the memory is freed.
-			pic.Save (texexport.FileName, ImageFormat.Png);
-			(pic as IDisposable).Dispose ();
-			Marshal.FreeHGlobal (pixels);
+			// disposed before the memory is freed, also when the save fails.
+			try
+			{
+				pic.Save (texexport.FileName, ImageFormat.Png);
+			}
+			finally
+			{
+				(pic as IDisposable).Dispose ();
+				Marshal.FreeHGlobal (pixels);
+			}
 
 			sblStatusLabel.Text = "Texture from '" + modelchunk.m_Name + "/" + matpolypair.m_Name + "' successfully saved.";
 		}
