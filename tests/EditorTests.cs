@@ -158,6 +158,8 @@ public class EditorTests : IDisposable
 	{
 		string png = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName () + ".png");
 		var dialog = Ui.Get<SaveFileDialog> (f, "texexport");
+		// Else Mono's dialog opens on the Desktop folder, which a new machine lacks, and its Save stops on a message.
+		dialog.InitialDirectory = Path.GetTempPath ();
 		Model ().SelectedNode = Model ().Nodes[0].Nodes[0];
 		Ui.Modal (() => Ui.Click (f, "btnDumpTexture_Click"), d => {
 			Ui.Get<ComboBox> (dialog, "fileNameComboBox").Text = png;
