@@ -156,10 +156,12 @@ public class EditorTests : IDisposable
 	[Fact]
 	public void DumpsATextureToPng ()
 	{
-		string png = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName () + ".png");
+		string folder = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), Path.GetRandomFileName ())).FullName;
+		string png = Path.Combine (folder, "grass.png");
 		var dialog = Ui.Get<SaveFileDialog> (f, "texexport");
-		// Else Mono's dialog opens on the Desktop folder, which a new machine lacks, and its Save stops on a message.
-		dialog.InitialDirectory = Path.GetTempPath ();
+		// Mono's dialog opens in a folder of the test's own: in Desktop, which a new machine lacks,
+		// its Save stops on a message, and over a temp folder of some hundred files it hangs.
+		dialog.InitialDirectory = folder;
 		Model ().SelectedNode = Model ().Nodes[0].Nodes[0];
 		Ui.Modal (() => Ui.Click (f, "btnDumpTexture_Click"), d => {
 			Ui.Get<ComboBox> (dialog, "fileNameComboBox").Text = png;
@@ -167,7 +169,7 @@ public class EditorTests : IDisposable
 		});
 		using (var bmp = new Bitmap (png))
 			Assert.Equal (Color.FromArgb (0, 255, 0).ToArgb (), bmp.GetPixel (1, 1).ToArgb ());
-		File.Delete (png);
+		Directory.Delete (folder, true);
 		Assert.Equal ("Texture from 'walls/wall' successfully saved.", Status ());
 
 		Model ().SelectedNode = Model ().Nodes[0].Nodes[1];
