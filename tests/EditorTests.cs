@@ -163,10 +163,7 @@ public class EditorTests : IDisposable
 		// its Save stops on a message, and over a temp folder of some hundred files it hangs.
 		dialog.InitialDirectory = folder;
 		Model ().SelectedNode = Model ().Nodes[0].Nodes[0];
-		Ui.Modal (() => Ui.Click (f, "btnDumpTexture_Click"), d => {
-			Ui.Get<ComboBox> (dialog, "fileNameComboBox").Text = png;
-			Ui.Get<Button> (dialog, "openSaveButton").PerformClick ();
-		});
+		Ui.Modal (() => Ui.Click (f, "btnDumpTexture_Click"), d => Ui.Choose (dialog, png));
 		using (var bmp = new Bitmap (png))
 			Assert.Equal (Color.FromArgb (0, 255, 0).ToArgb (), bmp.GetPixel (1, 1).ToArgb ());
 		Directory.Delete (folder, true);

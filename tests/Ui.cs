@@ -48,6 +48,15 @@ static class Ui
 	}
 
 	/// <summary>
+	/// Types a file name into Mono's file dialog and presses its Open or Save button.
+	/// </summary>
+	public static void Choose (FileDialog dialog, string file)
+	{
+		Get<ComboBox> (dialog, "fileNameComboBox").Text = file;
+		Get<Button> (dialog, "openSaveButton").PerformClick ();
+	}
+
+	/// <summary>
 	/// Runs act; every modal window that opens meanwhile is handed to answer (when given) and
 	/// closed. Returns the text of each: a message box's message, else the window's title.
 	/// </summary>
