@@ -122,17 +122,14 @@ namespace ff3
 			[DebuggerNonUserCode, MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler value2 = new EventHandler(this.Button1_Click);
-				Button button = this._Button1;
-				if (button != null)
+				if (this._Button1 != null)
 				{
-					button.Click -= value2;
+					this._Button1.Click -= this.Button1_Click;
 				}
 				this._Button1 = value;
-				button = this._Button1;
-				if (button != null)
+				if (this._Button1 != null)
 				{
-					button.Click += value2;
+					this._Button1.Click += this.Button1_Click;
 				}
 			}
 		}
@@ -175,17 +172,14 @@ namespace ff3
 			[DebuggerNonUserCode, MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler value2 = new EventHandler(this.dbgMain_CurrentCellChanged);
-				DataGridView dataGridView = this._dbgMain;
-				if (dataGridView != null)
+				if (this._dbgMain != null)
 				{
-					dataGridView.CurrentCellChanged -= value2;
+					this._dbgMain.CurrentCellChanged -= this.dbgMain_CurrentCellChanged;
 				}
 				this._dbgMain = value;
-				dataGridView = this._dbgMain;
-				if (dataGridView != null)
+				if (this._dbgMain != null)
 				{
-					dataGridView.CurrentCellChanged += value2;
+					this._dbgMain.CurrentCellChanged += this.dbgMain_CurrentCellChanged;
 				}
 			}
 		}
@@ -200,17 +194,14 @@ namespace ff3
 			[DebuggerNonUserCode, MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler value2 = new EventHandler(this.Button4_Click);
-				Button button = this._Button4;
-				if (button != null)
+				if (this._Button4 != null)
 				{
-					button.Click -= value2;
+					this._Button4.Click -= this.Button4_Click;
 				}
 				this._Button4 = value;
-				button = this._Button4;
-				if (button != null)
+				if (this._Button4 != null)
 				{
-					button.Click += value2;
+					this._Button4.Click += this.Button4_Click;
 				}
 			}
 		}
@@ -253,17 +244,14 @@ namespace ff3
 			[DebuggerNonUserCode, MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler value2 = new EventHandler(this.Button5_Click);
-				Button button = this._Button5;
-				if (button != null)
+				if (this._Button5 != null)
 				{
-					button.Click -= value2;
+					this._Button5.Click -= this.Button5_Click;
 				}
 				this._Button5 = value;
-				button = this._Button5;
-				if (button != null)
+				if (this._Button5 != null)
 				{
-					button.Click += value2;
+					this._Button5.Click += this.Button5_Click;
 				}
 			}
 		}
@@ -334,17 +322,14 @@ namespace ff3
 			[DebuggerNonUserCode, MethodImpl(MethodImplOptions.Synchronized)]
 			set
 			{
-				EventHandler value2 = new EventHandler(this.btnLoad_Click);
-				Button button = this._btnLoad;
-				if (button != null)
+				if (this._btnLoad != null)
 				{
-					button.Click -= value2;
+					this._btnLoad.Click -= this.btnLoad_Click;
 				}
 				this._btnLoad = value;
-				button = this._btnLoad;
-				if (button != null)
+				if (this._btnLoad != null)
 				{
-					button.Click += value2;
+					this._btnLoad.Click += this.btnLoad_Click;
 				}
 			}
 		}
@@ -469,55 +454,43 @@ namespace ff3
 			((ISupportInitialize)this.nLine).BeginInit();
 			base.SuspendLayout();
 			this.txbThai.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
-			Point location = new Point(353, 468);
-			this.txbThai.Location = location;
+			this.txbThai.Location = new Point(353, 468);
 			this.txbThai.Multiline = true;
 			this.txbThai.Name = "txbThai";
-			Size size = new Size(303, 95);
-			this.txbThai.Size = size;
+			this.txbThai.Size = new Size(303, 95);
 			this.txbThai.TabIndex = 0;
 			this.Button1.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
-			location = new Point(542, 426);
-			this.Button1.Location = location;
+			this.Button1.Location = new Point(542, 426);
 			this.Button1.Name = "Button1";
-			size = new Size(75, 23);
-			this.Button1.Size = size;
+			this.Button1.Size = new Size(75, 23);
 			this.Button1.TabIndex = 1;
 			this.Button1.Text = "&Update";
 			this.Button1.UseVisualStyleBackColor = true;
 			this.txbJap.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
-			location = new Point(12, 468);
-			this.txbJap.Location = location;
+			this.txbJap.Location = new Point(12, 468);
 			this.txbJap.Multiline = true;
 			this.txbJap.Name = "txbJap";
 			this.txbJap.ReadOnly = true;
-			size = new Size(335, 95);
-			this.txbJap.Size = size;
+			this.txbJap.Size = new Size(335, 95);
 			this.txbJap.TabIndex = 3;
-			location = new Point(78, 4);
-			this.txbFile.Location = location;
+			this.txbFile.Location = new Point(78, 4);
 			this.txbFile.Name = "txbFile";
 			this.txbFile.ReadOnly = true;
-			size = new Size(571, 20);
-			this.txbFile.Size = size;
+			this.txbFile.Size = new Size(571, 20);
 			this.txbFile.TabIndex = 4;
 			this.txbFile.Text = "C:\\Documents and Settings\\Administrator.WORKSTATION\\My Documents\\ff3\\dslazy\\NDS_UNPACK\\data\\t19_04.msd";
 			this.dbgMain.AllowUserToAddRows = false;
 			this.dbgMain.AllowUserToDeleteRows = false;
 			this.dbgMain.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom);
-			location = new Point(12, 28);
-			this.dbgMain.Location = location;
+			this.dbgMain.Location = new Point(12, 28);
 			this.dbgMain.Name = "dbgMain";
 			this.dbgMain.ReadOnly = true;
-			size = new Size(686, 379);
-			this.dbgMain.Size = size;
+			this.dbgMain.Size = new Size(686, 379);
 			this.dbgMain.TabIndex = 6;
 			this.dbgMain.Text = "C1TrueDBGrid1";
-			location = new Point(655, 4);
-			this.Button4.Location = location;
+			this.Button4.Location = new Point(655, 4);
 			this.Button4.Name = "Button4";
-			size = new Size(43, 23);
-			this.Button4.Size = size;
+			this.Button4.Size = new Size(43, 23);
 			this.Button4.TabIndex = 8;
 			this.Button4.Text = "Get";
 			this.Button4.UseVisualStyleBackColor = true;
@@ -525,117 +498,87 @@ namespace ff3
 			this.opf.Filter = "msd file|*.msd";
 			this.Label1.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
 			this.Label1.AutoSize = true;
-			location = new Point(13, 410);
-			this.Label1.Location = location;
+			this.Label1.Location = new Point(13, 410);
 			this.Label1.Name = "Label1";
-			size = new Size(13, 13);
-			this.Label1.Size = size;
+			this.Label1.Size = new Size(13, 13);
 			this.Label1.TabIndex = 10;
 			this.Label1.Text = "0";
 			this.Button5.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
-			location = new Point(623, 426);
-			this.Button5.Location = location;
+			this.Button5.Location = new Point(623, 426);
 			this.Button5.Name = "Button5";
-			size = new Size(75, 23);
-			this.Button5.Size = size;
+			this.Button5.Size = new Size(75, 23);
 			this.Button5.TabIndex = 11;
 			this.Button5.Text = "&Save File";
 			this.Button5.UseVisualStyleBackColor = true;
 			this.nLimit.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
-			location = new Point(405, 426);
-			this.nLimit.Location = location;
+			this.nLimit.Location = new Point(405, 426);
 			this.nLimit.Name = "nLimit";
-			size = new Size(58, 20);
-			this.nLimit.Size = size;
+			this.nLimit.Size = new Size(58, 20);
 			this.nLimit.TabIndex = 15;
-			int[] array = new int[4];
-			array[0] = 25;
-			this.nLimit.Value = new decimal(array);
+			this.nLimit.Value = new decimal(new int[] { 25, 0, 0, 0 });
 			this.nLine.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
-			location = new Point(478, 426);
-			this.nLine.Location = location;
+			this.nLine.Location = new Point(478, 426);
 			this.nLine.Name = "nLine";
-			size = new Size(58, 20);
-			this.nLine.Size = size;
+			this.nLine.Size = new Size(58, 20);
 			this.nLine.TabIndex = 16;
-			array = new int[4];
-			array[0] = 3;
-			this.nLine.Value = new decimal(array);
+			this.nLine.Value = new decimal(new int[] { 3, 0, 0, 0 });
 			this.Label2.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
 			this.Label2.AutoSize = true;
-			location = new Point(402, 410);
-			this.Label2.Location = location;
+			this.Label2.Location = new Point(402, 410);
 			this.Label2.Name = "Label2";
-			size = new Size(57, 13);
-			this.Label2.Size = size;
+			this.Label2.Size = new Size(57, 13);
 			this.Label2.TabIndex = 17;
 			this.Label2.Text = "Max Chars";
 			this.Label3.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
 			this.Label3.AutoSize = true;
-			location = new Point(475, 410);
-			this.Label3.Location = location;
+			this.Label3.Location = new Point(475, 410);
 			this.Label3.Name = "Label3";
-			size = new Size(55, 13);
-			this.Label3.Size = size;
+			this.Label3.Size = new Size(55, 13);
 			this.Label3.TabIndex = 18;
 			this.Label3.Text = "Max Lines";
-			location = new Point(12, 429);
-			this.btnLoad.Location = location;
+			this.btnLoad.Location = new Point(12, 429);
 			this.btnLoad.Name = "btnLoad";
-			size = new Size(66, 23);
-			this.btnLoad.Size = size;
+			this.btnLoad.Size = new Size(66, 23);
 			this.btnLoad.TabIndex = 19;
 			this.btnLoad.Text = "Load";
 			this.btnLoad.UseVisualStyleBackColor = true;
 			this.btnLoad.Visible = false;
 			this.lstLine.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
 			this.lstLine.FormattingEnabled = true;
-			location = new Point(663, 468);
-			this.lstLine.Location = location;
+			this.lstLine.Location = new Point(663, 468);
 			this.lstLine.Name = "lstLine";
-			size = new Size(35, 95);
-			this.lstLine.Size = size;
+			this.lstLine.Size = new Size(35, 95);
 			this.lstLine.TabIndex = 23;
 			this.Label4.AutoSize = true;
-			location = new Point(13, 4);
-			this.Label4.Location = location;
+			this.Label4.Location = new Point(13, 4);
 			this.Label4.Name = "Label4";
-			size = new Size(52, 13);
-			this.Label4.Size = size;
+			this.Label4.Size = new Size(52, 13);
 			this.Label4.TabIndex = 24;
 			this.Label4.Text = "File *.msd";
 			this.Original.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
 			this.Original.AutoSize = true;
-			location = new Point(13, 452);
-			this.Original.Location = location;
+			this.Original.Location = new Point(13, 452);
 			this.Original.Name = "Original";
-			size = new Size(42, 13);
-			this.Original.Size = size;
+			this.Original.Size = new Size(42, 13);
 			this.Original.TabIndex = 25;
 			this.Original.Text = "Original";
 			this.Label5.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
 			this.Label5.AutoSize = true;
-			location = new Point(350, 452);
-			this.Label5.Location = location;
+			this.Label5.Location = new Point(350, 452);
 			this.Label5.Name = "Label5";
-			size = new Size(37, 13);
-			this.Label5.Size = size;
+			this.Label5.Size = new Size(37, 13);
 			this.Label5.TabIndex = 26;
 			this.Label5.Text = "Edited";
 			this.Label6.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
 			this.Label6.AutoSize = true;
-			location = new Point(660, 452);
-			this.Label6.Location = location;
+			this.Label6.Location = new Point(660, 452);
 			this.Label6.Name = "Label6";
-			size = new Size(35, 13);
-			this.Label6.Size = size;
+			this.Label6.Size = new Size(35, 13);
 			this.Label6.TabIndex = 27;
 			this.Label6.Text = "Count";
-			SizeF autoScaleDimensions = new SizeF(6f, 13f);
-			this.AutoScaleDimensions = autoScaleDimensions;
+			this.AutoScaleDimensions = new SizeF(6f, 13f);
 			this.AutoScaleMode = AutoScaleMode.Font;
-			Size clientSize = new Size(710, 570);
-			this.ClientSize = clientSize;
+			this.ClientSize = new Size(710, 570);
 			this.Controls.Add(this.Label6);
 			this.Controls.Add(this.Label5);
 			this.Controls.Add(this.Original);
@@ -695,40 +638,40 @@ namespace ff3
 		private void Button1_Click(object sender, EventArgs e)
 		{
 			this.lstLine.Items.Clear();
-			string text2 = this.txbThai.Text.Trim();
-			string text = "";
+			string edited = this.txbThai.Text.Trim();
+			string message = "";
 			// Lines end in "\r\n" (Windows) or "\n" alone (a line typed under Mono); a line's
 			// length counts only its characters. For example, "ab\r\ncd" gives lengths 2 and 2.
-			string[] array = text2.Replace("\r\n", "\n").Split(new char[]
+			string[] lines = edited.Replace("\r\n", "\n").Split(new char[]
 			{
 				'\n'
 			});
 			// The line count is checked before any length, so a text over the line limit reports
 			// no lengths.
-			if (decimal.Compare(new decimal(array.Length), this.nLine.Value) > 0)
+			if (decimal.Compare(new decimal(lines.Length), this.nLine.Value) > 0)
 			{
 				MessageBox.Show("Data cannot more than " + Conversions.ToString(this.nLine.Value) + " lines.");
 				return;
 			}
-			for (int num2 = 0; num2 <= array.GetUpperBound(0); num2++)
+			for (int i = 0; i <= lines.GetUpperBound(0); i++)
 			{
-				this.lstLine.Items.Add(array[num2].Length.ToString());
-				if (decimal.Compare(new decimal(array[num2].Length), this.nLimit.Value) > 0)
+				this.lstLine.Items.Add(lines[i].Length.ToString());
+				if (decimal.Compare(new decimal(lines[i].Length), this.nLimit.Value) > 0)
 				{
-					text = string.Concat(new string[]
+					message = string.Concat(new string[]
 					{
-						text,
+						message,
 						"Line ",
-						Conversions.ToString(checked(num2 + 1)),
+						Conversions.ToString(checked(i + 1)),
 						" has ",
-						array[num2].Length.ToString(),
+						lines[i].Length.ToString(),
 						" chars.\r\n"
 					});
 				}
 			}
-			if (Operators.CompareString(text, "", false) != 0)
+			if (message != "")
 			{
-				MessageBox.Show(text);
+				MessageBox.Show(message);
 				return;
 			}
 			// The edit is stored only after both limits pass, and only into a loaded row.
@@ -737,7 +680,7 @@ namespace ff3
 				return;
 			}
 			DataRow dataRow = ((DataRowView)this.dbgMain.CurrentRow.DataBoundItem).Row;
-			dataRow["edited_text"] = text2;
+			dataRow["edited_text"] = edited;
 			// Advances to the next row unless the current row is the last one; indexes are
 			// zero-based.
 			if (this.dbgMain.CurrentRow.Index <= checked(this.dbgMain.RowCount - 2))
@@ -760,20 +703,16 @@ namespace ff3
 		/// </summary>
 		private string Ascii_to_Str(string str)
 		{
-			byte[] array = new byte[11];
-			short num = 0;
-			string text = "";
+			byte[] bytes = new byte[11];
+			short count = 0;
 			Encoding encoding = Encoding.GetEncoding("windows-874");
-			text = "";
-			num = 0;
-			short num3 = checked((short)(str.Trim().Length - 3));
-			for (short num2 = 0; num2 <= num3; num2 = checked((short)(num2 + 3)))
+			short last = checked((short)(str.Trim().Length - 3));
+			for (short i = 0; i <= last; i = checked((short)(i + 3)))
 			{
-				array[num] = Conversions.ToByte(str.Trim().Trim().Substring(num2, 3));
-				num = checked((short)(num + 1));
+				bytes[count] = Conversions.ToByte(str.Trim().Trim().Substring(i, 3));
+				count = checked((short)(count + 1));
 			}
-			text = encoding.GetString(array, 0, (int)num);
-			return text.Trim();
+			return encoding.GetString(bytes, 0, count).Trim();
 		}
 
 		/// <summary>
@@ -783,16 +722,16 @@ namespace ff3
 		private string Add_Space(string str, ref byte[] b)
 		{
 			b = new byte[checked((int)Math.Round((double)str.Length / 2.0) + 1)];
-			string text = "";
-			int num = 0;
-			short num3 = checked((short)(str.Length - 2));
-			for (short num2 = 0; num2 <= num3; num2 = checked((short)(num2 + 2)))
+			string spaced = "";
+			int count = 0;
+			short last = checked((short)(str.Length - 2));
+			for (short i = 0; i <= last; i = checked((short)(i + 2)))
 			{
-				text = text + str.Substring(num2, 2) + " ";
-				b[num] = Conversions.ToByte("&h" + str.Substring(num2, 2));
-				num = checked(num + 1);
+				spaced = spaced + str.Substring(i, 2) + " ";
+				b[count] = Conversions.ToByte("&h" + str.Substring(i, 2));
+				count = checked(count + 1);
 			}
-			return text.Trim();
+			return spaced.Trim();
 		}
 
 		private void Button4_Click(object sender, EventArgs e)
@@ -825,23 +764,23 @@ namespace ff3
 						fileStream.Close();
 						this.lStart = 0L;
 						int rowIndex = 0;
-						int num2 = 0;
+						int firstAt = 0;
 						long length = (long)this.bFile.Length;
-						for (long num = 0L; num <= length; num += 1L)
+						for (long pos = 0L; pos <= length; pos += 1L)
 						{
-							if (this.bFile[(int)num] == 204 & this.bFile[(int)(num + 1L)] == 204)
+							if (this.bFile[(int)pos] == 204 & this.bFile[(int)(pos + 1L)] == 204)
 							{
 								DataRow dataRow = this.dtb.NewRow();
 								// A pointer is the two bytes after the marker, little-endian. If
-								// the bytes at num+2 and num+3 are 0x34 and 0x12, the hex is
+								// the bytes at pos+2 and pos+3 are 0x34 and 0x12, the hex is
 								// "1234" and the address is 4660.
-								dataRow["address_hex"] = Conversion.Hex(this.bFile[(int)(num + 3L)]).Trim().PadLeft(2, '0') + Conversion.Hex(this.bFile[(int)(num + 2L)]).Trim().PadLeft(2, '0');
+								dataRow["address_hex"] = Conversion.Hex(this.bFile[(int)(pos + 3L)]).Trim().PadLeft(2, '0') + Conversion.Hex(this.bFile[(int)(pos + 2L)]).Trim().PadLeft(2, '0');
 								dataRow["address"] = Conversions.ToLong("&h" + Conversions.ToString(dataRow["address_hex"]));
 								// "at" is the file offset of this pointer. The save step writes
 								// the rebuilt pointer back here, so it must stay the raw table
 								// position.
-								dataRow["at"] = num + 2L;
-								num2 = (int)(num + 2L);
+								dataRow["at"] = pos + 2L;
+								firstAt = (int)(pos + 2L);
 								dataRow["row"] = rowIndex;
 								rowIndex++;
 								if (this.lStart == 0L)
@@ -855,22 +794,22 @@ namespace ff3
 								break;
 							}
 						}
-						// num2 is the marker position plus 2, so adding 10 lands on the next
+						// firstAt is the marker position plus 2, so adding 10 lands on the next
 						// 12-byte table entry's marker.
-						long start = (long)(num2 + 10);
+						long start = firstAt + 10;
 						length = (long)this.bFile.Length;
-						for (long num3 = start; num3 <= length; num3 += 12L)
+						for (long pos = start; pos <= length; pos += 12L)
 						{
-							if (num3 > this.lStart)
+							if (pos > this.lStart)
 							{
 								break;
 							}
-							if (this.bFile[(int)num3] == 204 & this.bFile[(int)(num3 + 1L)] == 204)
+							if (this.bFile[(int)pos] == 204 & this.bFile[(int)(pos + 1L)] == 204)
 							{
 								DataRow dataRow = this.dtb.NewRow();
-								dataRow["address_hex"] = Conversion.Hex(this.bFile[(int)(num3 + 3L)]).Trim().PadLeft(2, '0') + Conversion.Hex(this.bFile[(int)(num3 + 2L)]).Trim().PadLeft(2, '0');
+								dataRow["address_hex"] = Conversion.Hex(this.bFile[(int)(pos + 3L)]).Trim().PadLeft(2, '0') + Conversion.Hex(this.bFile[(int)(pos + 2L)]).Trim().PadLeft(2, '0');
 								dataRow["address"] = Conversions.ToLong("&h" + Conversions.ToString(dataRow["address_hex"]));
-								dataRow["at"] = num3 + 2L;
+								dataRow["at"] = pos + 2L;
 								dataRow["row"] = rowIndex;
 								rowIndex++;
 								this.dtb.Rows.Add(dataRow);
@@ -884,21 +823,21 @@ namespace ff3
 						rowIndex = 0;
 						foreach (DataRow dataRow in this.dtb.Rows)
 						{
-							long num4;
+							long textLength;
 							if (rowIndex == this.dtb.Rows.Count - 1)
 							{
 								// Text runs up to one byte short of the next entry's address. The
 								// last entry runs to one byte short of the end of the file. For
 								// example, addresses 100 and 130 give 29 bytes.
-								num4 = (long)this.bFile.Length - Conversions.ToLong(dataRow["address"]) - 1L;
+								textLength = this.bFile.Length - Conversions.ToLong(dataRow["address"]) - 1L;
 							}
 							else
 							{
-								num4 = Conversions.ToLong(this.dtb.Rows[rowIndex + 1]["address"]) - Conversions.ToLong(dataRow["address"]) - 1L;
+								textLength = Conversions.ToLong(this.dtb.Rows[rowIndex + 1]["address"]) - Conversions.ToLong(dataRow["address"]) - 1L;
 							}
 							// Line feeds become CR LF so the TextBox shows line breaks. The save
 							// step turns them back into single line feeds.
-							dataRow["original_text"] = Strings.Replace(encoding.GetString(this.bFile, Conversions.ToInteger(dataRow["address"]), (int)num4), "\n", "\r\n", 1, -1, CompareMethod.Binary);
+							dataRow["original_text"] = Strings.Replace(encoding.GetString(this.bFile, Conversions.ToInteger(dataRow["address"]), (int)textLength), "\n", "\r\n", 1, -1, CompareMethod.Binary);
 							rowIndex++;
 							dataRow["edited_text"] = "";
 							dataRow["edited_hex"] = "";
@@ -907,11 +846,11 @@ namespace ff3
 								// Saved edits are matched by the "row" column. Row numbers must
 								// stay the zero-based order of the pointer table for the XML to
 								// line up.
-								DataRow[] array = this.dtsXml.Tables[0].Select("row = " + dataRow["row"].ToString().Trim());
-								if (array.Length > 0)
+								DataRow[] saved = this.dtsXml.Tables[0].Select("row = " + dataRow["row"].ToString().Trim());
+								if (saved.Length > 0)
 								{
-									dataRow["edited_text"] = RuntimeHelpers.GetObjectValue(array[0]["edited_text"]);
-									dataRow["edited_hex"] = RuntimeHelpers.GetObjectValue(array[0]["edited_hex"]);
+									dataRow["edited_text"] = saved[0]["edited_text"];
+									dataRow["edited_hex"] = saved[0]["edited_hex"];
 								}
 							}
 						}
@@ -930,14 +869,11 @@ namespace ff3
 				}
 				catch (Exception ex)
 				{
-					ProjectData.SetProjectError(ex);
-					Exception projectException = ex;
 					// On a failed load the rows are cleared, so no partial table is left for
 					// editing or saving.
 					this.dtb.Rows.Clear();
 					this.dbgMain.Refresh();
-					MessageBox.Show(projectException.Message);
-					ProjectData.ClearProjectError();
+					MessageBox.Show(ex.Message);
 				}
 			}
 		}
@@ -957,60 +893,60 @@ namespace ff3
 				// with the same name in different folders share one edit file.
 				dataSet.WriteXml(Application.StartupPath + "\\xml\\" + fileInfo.Name + ".xml", XmlWriteMode.WriteSchema);
 				this.strOut = Application.StartupPath + "\\output\\" + fileInfo.Name;
-				// The rebuilt file must fit in this fixed buffer. Only the first max bytes are
+				// The rebuilt file must fit in this fixed buffer. Only the first length bytes are
 				// written out.
-				byte[] array = new byte[100001];
+				byte[] output = new byte[100001];
 				short rowIndex = 0;
-				long max = this.lStart;
+				long length = this.lStart;
 				// The header, including the pointer table, is copied as is, bytes 0 to lStart-1.
 				// Text is then appended from lStart onward, and each entry's pointer is patched in
 				// this buffer.
-				this.Dup_Byte(ref this.bFile, ref array, 0L, max - 1L, 0L);
+				this.Dup_Byte(ref this.bFile, ref output, 0L, length - 1L, 0L);
 				foreach (DataRow dataRow in this.dtb.Rows)
 				{
 					byte[] bSource;
-					if (Operators.CompareString(dataRow["edited_text"].ToString().Trim(), "", false) != 0)
+					if (dataRow["edited_text"].ToString().Trim() != "")
 					{
 						char[] chars = Strings.Replace(Conversions.ToString(dataRow["edited_text"]), "\r\n", "\n", 1, -1, CompareMethod.Binary).ToString().ToCharArray();
 						// Each character becomes one byte via Asc, followed by two zero bytes.
 						// Three characters give a 5-byte block.
 						bSource = new byte[chars.Length + 1 + 1];
-						long last = (long)(chars.Length - 1);
-						for (long num = 0L; num <= last; num += 1L)
+						long last = chars.Length - 1;
+						for (long i = 0L; i <= last; i += 1L)
 						{
-							bSource[(int)num] = (byte)Strings.Asc(chars[(int)num]);
+							bSource[(int)i] = (byte)Strings.Asc(chars[(int)i]);
 						}
 						bSource[bSource.Length - 1] = 0;
 						bSource[bSource.Length - 2] = 0;
 					}
 					else
 					{
-						long num2;
+						long end;
 						if ((int)rowIndex == this.dtb.Rows.Count - 1)
 						{
-							num2 = (long)(this.bFile.Length - 1);
+							end = this.bFile.Length - 1;
 						}
 						else
 						{
-							num2 = Conversions.ToLong(Operators.SubtractObject(this.dtb.Rows[(int)rowIndex + 1]["address"], 1));
+							end = Conversions.ToLong(Operators.SubtractObject(this.dtb.Rows[(int)rowIndex + 1]["address"], 1));
 						}
 						// An unedited entry copies its original bytes from its address through one
 						// byte before the next address, inclusive. This includes the byte that the
 						// display text leaves out.
-						bSource = new byte[Conversions.ToInteger(Operators.SubtractObject(num2, dataRow["address"])) + 1];
-						this.Dup_Byte(ref this.bFile, ref bSource, Conversions.ToLong(dataRow["address"]), num2, 0L);
+						bSource = new byte[Conversions.ToInteger(Operators.SubtractObject(end, dataRow["address"])) + 1];
+						this.Dup_Byte(ref this.bFile, ref bSource, Conversions.ToLong(dataRow["address"]), end, 0L);
 					}
-					this.Dup_Byte(ref bSource, ref array, 0L, (long)(bSource.Length - 1), max);
+					this.Dup_Byte(ref bSource, ref output, 0L, bSource.Length - 1, length);
 					// Rewrites the pointer at this entry's table slot with the new start offset,
 					// low byte first, in both bytes of the pointer even when the value is below
 					// 256.
-					this.Lont_to_Byte(ref array, Conversions.ToInteger(dataRow["at"]), max);
-					// max is both the next write offset and, at the end, the output length.
-					max += (long)bSource.Length;
+					this.Long_to_Byte(ref output, Conversions.ToInteger(dataRow["at"]), length);
+					// length is both the next write offset and, at the end, the output length.
+					length += bSource.Length;
 					rowIndex = (short)((int)rowIndex + 1);
 				}
 				FileStream fileStream = new FileStream(this.strOut, FileMode.Create);
-				fileStream.Write(array, 0, (int)max);
+				fileStream.Write(output, 0, (int)length);
 				fileStream.Close();
 				MessageBox.Show("save complete");
 			}
@@ -1021,34 +957,34 @@ namespace ff3
 		/// four digits, then to an even digit count. For example, 0x1A2 becomes "01A2", which
 		/// writes 0xA2 at iStart and 0x01 at iStart+1, and 0x2C writes 0x2C and 0x00.
 		/// </summary>
-		private void Lont_to_Byte(ref byte[] b, int iStart, long l)
+		private void Long_to_Byte(ref byte[] b, int iStart, long l)
 		{
-			string text = Conversion.Hex(l).PadLeft(4, '0');
+			string hex = Conversion.Hex(l).PadLeft(4, '0');
 			checked
 			{
-				if (unchecked(text.Length % 2) != 0)
+				if (unchecked(hex.Length % 2) != 0)
 				{
-					text = "0" + text;
+					hex = "0" + hex;
 				}
-				for (int i = text.Length - 2; i >= 0; i += -2)
+				for (int i = hex.Length - 2; i >= 0; i += -2)
 				{
-					b[iStart] = Conversions.ToByte("&h" + text.Substring(i, 2));
+					b[iStart] = Conversions.ToByte("&h" + hex.Substring(i, 2));
 					iStart++;
 				}
 			}
 		}
 
 		/// <summary>
-		/// Copies bSource[iForm..iTo], inclusive at both ends, into bDest starting at iStartDest.
-		/// Nothing is copied when iTo is below iForm.
+		/// Copies bSource[iFrom..iTo], inclusive at both ends, into bDest starting at iStartDest.
+		/// Nothing is copied when iTo is below iFrom.
 		/// </summary>
-		private void Dup_Byte(ref byte[] bSource, ref byte[] bDest, long iForm, long iTo, long iStartDest)
+		private void Dup_Byte(ref byte[] bSource, ref byte[] bDest, long iFrom, long iTo, long iStartDest)
 		{
 			checked
 			{
-				for (long num = iForm; num <= iTo; num += 1L)
+				for (long i = iFrom; i <= iTo; i += 1L)
 				{
-					bDest[(int)iStartDest] = bSource[(int)num];
+					bDest[(int)iStartDest] = bSource[(int)i];
 					iStartDest += 1L;
 				}
 			}
@@ -1071,13 +1007,9 @@ namespace ff3
 					DirectoryInfo directoryInfo = new DirectoryInfo(fileInfo.DirectoryName);
 					// Exports every e*.msd file in the folder of the current file. The grid is
 					// hidden while they are parsed one after another.
-					FileInfo[] files = directoryInfo.GetFiles("e*.msd");
-					int num = 0;
-					while (num < files.Length)
+					foreach (FileInfo fInfo in directoryInfo.GetFiles("e*.msd"))
 					{
-						FileInfo fInfo = files[num];
 						this.Export_File(fInfo);
-						num++;
 					}
 					MessageBox.Show("export complete");
 					this.dbgMain.Visible = true;
@@ -1102,17 +1034,17 @@ namespace ff3
 				fileStream.Close();
 				this.lStart = 0L;
 				int rowIndex = 0;
-				int num2 = 0;
+				int firstAt = 0;
 				long length = (long)this.bFile.Length;
-				for (long num = 0L; num <= length; num += 1L)
+				for (long pos = 0L; pos <= length; pos += 1L)
 				{
-					if (this.bFile[(int)num] == 204 & this.bFile[(int)(num + 1L)] == 204)
+					if (this.bFile[(int)pos] == 204 & this.bFile[(int)(pos + 1L)] == 204)
 					{
 						DataRow dataRow = this.dtb.NewRow();
-						dataRow["address_hex"] = Conversion.Hex(this.bFile[(int)(num + 3L)]).Trim().PadLeft(2, '0') + Conversion.Hex(this.bFile[(int)(num + 2L)]).Trim().PadLeft(2, '0');
+						dataRow["address_hex"] = Conversion.Hex(this.bFile[(int)(pos + 3L)]).Trim().PadLeft(2, '0') + Conversion.Hex(this.bFile[(int)(pos + 2L)]).Trim().PadLeft(2, '0');
 						dataRow["address"] = Conversions.ToLong("&h" + Conversions.ToString(dataRow["address_hex"]));
-						dataRow["at"] = num + 2L;
-						num2 = (int)(num + 2L);
+						dataRow["at"] = pos + 2L;
+						firstAt = (int)(pos + 2L);
 						dataRow["row"] = rowIndex;
 						rowIndex++;
 						if (this.lStart == 0L)
@@ -1123,20 +1055,19 @@ namespace ff3
 						break;
 					}
 				}
-				long start = (long)(num2 + 10);
-				long max = (long)this.bFile.Length;
-				for (long num3 = start; num3 <= max; num3 += 12L)
+				long start = firstAt + 10;
+				for (long pos = start; pos <= length; pos += 12L)
 				{
-					if (num3 > this.lStart)
+					if (pos > this.lStart)
 					{
 						break;
 					}
-					if (this.bFile[(int)num3] == 204 & this.bFile[(int)(num3 + 1L)] == 204)
+					if (this.bFile[(int)pos] == 204 & this.bFile[(int)(pos + 1L)] == 204)
 					{
 						DataRow dataRow = this.dtb.NewRow();
-						dataRow["address_hex"] = Conversion.Hex(this.bFile[(int)(num3 + 3L)]).Trim().PadLeft(2, '0') + Conversion.Hex(this.bFile[(int)(num3 + 2L)]).Trim().PadLeft(2, '0');
+						dataRow["address_hex"] = Conversion.Hex(this.bFile[(int)(pos + 3L)]).Trim().PadLeft(2, '0') + Conversion.Hex(this.bFile[(int)(pos + 2L)]).Trim().PadLeft(2, '0');
 						dataRow["address"] = Conversions.ToLong("&h" + Conversions.ToString(dataRow["address_hex"]));
-						dataRow["at"] = num3 + 2L;
+						dataRow["at"] = pos + 2L;
 						dataRow["row"] = rowIndex;
 						rowIndex++;
 						this.dtb.Rows.Add(dataRow);
@@ -1152,16 +1083,16 @@ namespace ff3
 				};
 				foreach (DataRow dataRow in this.dtb.Rows)
 				{
-					long num4;
+					long textLength;
 					if (rowIndex == this.dtb.Rows.Count - 1)
 					{
-						num4 = (long)this.bFile.Length - Conversions.ToLong(dataRow["address"]) - 1L;
+						textLength = this.bFile.Length - Conversions.ToLong(dataRow["address"]) - 1L;
 					}
 					else
 					{
-						num4 = Conversions.ToLong(this.dtb.Rows[rowIndex + 1]["address"]) - Conversions.ToLong(dataRow["address"]) - 1L;
+						textLength = Conversions.ToLong(this.dtb.Rows[rowIndex + 1]["address"]) - Conversions.ToLong(dataRow["address"]) - 1L;
 					}
-					dataRow["original_text"] = Strings.Replace(encoding.GetString(this.bFile, Conversions.ToInteger(dataRow["address"]), (int)num4), "\n", "\r\n", 1, -1, CompareMethod.Binary);
+					dataRow["original_text"] = Strings.Replace(encoding.GetString(this.bFile, Conversions.ToInteger(dataRow["address"]), (int)textLength), "\n", "\r\n", 1, -1, CompareMethod.Binary);
 					this.txbJap.Text = Strings.Replace(this.txbJap.Text, encoding.GetString(bSpace), "@", 1, -1, CompareMethod.Binary);
 					rowIndex++;
 					dataRow["edited_text"] = "";
@@ -1189,67 +1120,65 @@ namespace ff3
 		private void btnName_Click(object sender, EventArgs e)
 		{
 			this.lstLine.Items.Clear();
-			string text = this.txbThai.Text.Trim();
-			string text2 = "";
-			string str = "";
-			string text3 = "";
+			string name = this.txbThai.Text.Trim();
+			string codes = "";
+			string fontHex = "";
+			string fontHexS = "";
 			checked
 			{
-				short num = (short)(text.Length - 1);
-				for (short num2 = 0; num2 <= num; num2 = (short)(num2 + 1))
+				short last = (short)(name.Length - 1);
+				for (short i = 0; i <= last; i = (short)(i + 1))
 				{
 					// Every character must have a code above 160; anything else stops the whole
 					// name.
-					if (Strings.Asc(text.Substring((int)num2, 1)) <= 160)
+					if (Strings.Asc(name.Substring(i, 1)) <= 160)
 					{
 						MessageBox.Show("Thai only ja.");
 						return;
 					}
-					text2 += Strings.Asc(text.Substring((int)num2, 1)).ToString().PadLeft(3, '0');
+					codes += Strings.Asc(name.Substring(i, 1)).ToString().PadLeft(3, '0');
 					// Codes gather into one lookup key until mdlFunction.Is_Level0 holds for the
 					// next character's code, or the text ends.
-					if (((num2 < text.Length - 1) && Conversions.ToBoolean(mdlFunction.Is_Level0((byte)Strings.Asc(text.Substring((int)num2 + 1, 1))))) | ((int)num2 == text.Length - 1))
+					if (((i < name.Length - 1) && Conversions.ToBoolean(mdlFunction.Is_Level0((byte)Strings.Asc(name.Substring(i + 1, 1))))) | (i == name.Length - 1))
 					{
 						// Needs the font map from fontmap.xml loaded into dtsMain by Button3_Click
 						// first.
-						DataRow[] array = this.dtsMain.Tables[0].Select("ascii = '" + text2 + "'");
-						if (array.Length > 0)
+						DataRow[] found = this.dtsMain.Tables[0].Select("ascii = '" + codes + "'");
+						if (found.Length > 0)
 						{
-							str = Conversions.ToString(str + array[0]["font_hex"]);
-							text3 = Conversions.ToString(text3 + array[0]["font_hex_s"]);
+							fontHex = Conversions.ToString(fontHex + found[0]["font_hex"]);
+							fontHexS = Conversions.ToString(fontHexS + found[0]["font_hex_s"]);
 						}
 						else
 						{
-							MessageBox.Show(this.Ascii_to_Str(text2));
+							MessageBox.Show(this.Ascii_to_Str(codes));
 							return;
 						}
-						text2 = "";
+						codes = "";
 					}
 				}
-				if (str.Length != 88 | text3.Length != 56)
+				if (fontHex.Length != 88 | fontHexS.Length != 56)
 				{
 					MessageBox.Show("Length is not correct");
 				}
 				else
 				{
-					string text4 = "ๅ";
-					string text5 = "";
-					text5 = Strings.Replace(this.txbThai.Text.Trim(), text4, "", 1, -1, CompareMethod.Binary);
-					string stream = Application.StartupPath + "\\name\\" + text5 + ".hot";
+					string plainName = Strings.Replace(this.txbThai.Text.Trim(), "ๅ", "", 1, -1, CompareMethod.Binary);
+					string path = Application.StartupPath + "\\name\\" + plainName + ".hot";
 					// The record is 94 bytes. The name text is at 0, byte 10 is at 20 and 49,
-					// text3 fills 21-48 (56 hex digits give 28 bytes), and str fills 50-93 (88 hex
-					// digits give 44 bytes).
-					byte[] array2 = new byte[94];
-					array2[20] = 10;
-					array2[49] = 10;
-					this.Get_Name(ref array2, text5, 0, false);
-					this.Get_Name(ref array2, text3, 21, true);
-					this.Get_Name(ref array2, str, 50, true);
-					FileStream stream2 = new FileStream(stream, FileMode.Create);
-					StreamWriter streamWriter = new StreamWriter(stream2);
-					streamWriter.BaseStream.Write(array2, 0, array2.Length);
+					// fontHexS fills 21-48 (56 hex digits give 28 bytes), and fontHex fills 50-93
+					// (88 hex digits give 44 bytes).
+					byte[] record = new byte[94];
+					record[20] = 10;
+					record[49] = 10;
+					this.Get_Name(ref record, plainName, 0, false);
+					this.Get_Name(ref record, fontHexS, 21, true);
+					this.Get_Name(ref record, fontHex, 50, true);
+					FileStream stream = new FileStream(path, FileMode.Create);
+					StreamWriter streamWriter = new StreamWriter(stream);
+					streamWriter.BaseStream.Write(record, 0, record.Length);
 					streamWriter.Close();
-					stream2.Close();
+					stream.Close();
 					MessageBox.Show("Naming completed.");
 				}
 			}
@@ -1263,25 +1192,25 @@ namespace ff3
 		{
 			checked
 			{
-				string text;
+				string countText;
 				if (blnHex)
 				{
-					text = Conversions.ToString((double)str.Length / 2.0);
+					countText = Conversions.ToString((double)str.Length / 2.0);
 				}
 				else
 				{
-					text = Conversions.ToString(str.Length);
+					countText = Conversions.ToString(str.Length);
 				}
-				short num2 = (short)Math.Round(Conversions.ToDouble(text) - 1.0);
-				for (short num = 0; num <= num2; num = (short)(num + 1))
+				short last = (short)Math.Round(Conversions.ToDouble(countText) - 1.0);
+				for (short i = 0; i <= last; i = (short)(i + 1))
 				{
 					if (blnHex)
 					{
-						b[(int)((short)unchecked(iStart + num))] = Conversions.ToByte("&H" + str.Substring((int)num * 2, 2));
+						b[(int)((short)unchecked(iStart + i))] = Conversions.ToByte("&H" + str.Substring(i * 2, 2));
 					}
 					else
 					{
-						b[(int)((short)unchecked(iStart + num))] = (byte)Strings.Asc(str.Substring((int)num, 1));
+						b[(int)((short)unchecked(iStart + i))] = (byte)Strings.Asc(str.Substring(i, 1));
 					}
 				}
 			}
@@ -1316,10 +1245,8 @@ namespace ff3
 					this.iCurrRow = this.dbgMain.CurrentRow.Index;
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				ProjectData.SetProjectError(ex);
-				ProjectData.ClearProjectError();
 			}
 		}
 	}
