@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 using GL = OpenTK.Graphics.OpenGL.GL;
@@ -224,14 +223,11 @@ public class CGLG_ObjSelCube : IGLGeometry, IDisposable
 			GL.BindBuffer(BufferTarget.ElementArrayBuffer, m_VBOID[0]);
 			// Element buffer size is Count bytes because indices are single bytes. Every index
 			// must stay below 256 or it no longer fits DrawElementsType.UnsignedByte.
-			IntPtr intPtr = new IntPtr(list3.Count);
-			GL.BufferData(BufferTarget.ElementArrayBuffer, intPtr, list3.ToArray(), BufferUsageHint.StaticDraw);
+			GL.BufferData(BufferTarget.ElementArrayBuffer, new IntPtr(list3.Count), list3.ToArray(), BufferUsageHint.StaticDraw);
 			GL.BindBuffer(BufferTarget.ArrayBuffer, m_VBOID[1]);
-			IntPtr intPtr2 = new IntPtr(list.Count * 4);
-			GL.BufferData(BufferTarget.ArrayBuffer, intPtr2, list.ToArray(), BufferUsageHint.StaticDraw);
+			GL.BufferData(BufferTarget.ArrayBuffer, new IntPtr(list.Count * 4), list.ToArray(), BufferUsageHint.StaticDraw);
 			GL.BindBuffer(BufferTarget.ArrayBuffer, m_VBOID[2]);
-			IntPtr intPtr3 = new IntPtr(list2.Count * 4);
-			GL.BufferData(BufferTarget.ArrayBuffer, intPtr3, list2.ToArray(), BufferUsageHint.StaticDraw);
+			GL.BufferData(BufferTarget.ArrayBuffer, new IntPtr(list2.Count * 4), list2.ToArray(), BufferUsageHint.StaticDraw);
 		}
 		catch (Exception)
 		{
@@ -241,19 +237,19 @@ public class CGLG_ObjSelCube : IGLGeometry, IDisposable
 			GL.Begin(BeginMode.Lines);
 			for (int i = 0; i < 24; i++)
 			{
-				ushort num2 = list3[i];
-				uint num3 = list2[num2];
-				GL.Color4((byte)(num3 & 0xFF), (byte)((num3 >> 8) & 0xFF), (byte)((num3 >> 16) & 0xFF), (byte)((num3 >> 24) & 0xFF));
-				GL.Vertex3(list[num2 * 3], list[num2 * 3 + 1], list[num2 * 3 + 2]);
+				ushort index = list3[i];
+				uint rgba = list2[index];
+				GL.Color4((byte)(rgba & 0xFF), (byte)((rgba >> 8) & 0xFF), (byte)((rgba >> 16) & 0xFF), (byte)((rgba >> 24) & 0xFF));
+				GL.Vertex3(list[index * 3], list[index * 3 + 1], list[index * 3 + 2]);
 			}
 			GL.End();
 			GL.Begin(BeginMode.Triangles);
 			for (int j = 0; j < 36; j++)
 			{
-				ushort num4 = list3[j + 24];
-				uint num5 = list2[num4];
-				GL.Color4((byte)(num5 & 0xFF), (byte)((num5 >> 8) & 0xFF), (byte)((num5 >> 16) & 0xFF), (byte)((num5 >> 24) & 0xFF));
-				GL.Vertex3(list[num4 * 3], list[num4 * 3 + 1], list[num4 * 3 + 2]);
+				ushort index = list3[j + 24];
+				uint rgba = list2[index];
+				GL.Color4((byte)(rgba & 0xFF), (byte)((rgba >> 8) & 0xFF), (byte)((rgba >> 16) & 0xFF), (byte)((rgba >> 24) & 0xFF));
+				GL.Vertex3(list[index * 3], list[index * 3 + 1], list[index * 3 + 2]);
 			}
 			GL.End();
 			// Stencil pass: back faces of the column are drawn with color and depth writes off,
@@ -268,10 +264,10 @@ public class CGLG_ObjSelCube : IGLGeometry, IDisposable
 			GL.Begin(BeginMode.Triangles);
 			for (int k = 0; k < 24; k++)
 			{
-				ushort num6 = list3[k + 60];
-				uint num7 = list2[num6];
-				GL.Color4((byte)(num7 & 0xFF), (byte)((num7 >> 8) & 0xFF), (byte)((num7 >> 16) & 0xFF), (byte)((num7 >> 24) & 0xFF));
-				GL.Vertex3(list[num6 * 3], list[num6 * 3 + 1], list[num6 * 3 + 2]);
+				ushort index = list3[k + 60];
+				uint rgba = list2[index];
+				GL.Color4((byte)(rgba & 0xFF), (byte)((rgba >> 8) & 0xFF), (byte)((rgba >> 16) & 0xFF), (byte)((rgba >> 24) & 0xFF));
+				GL.Vertex3(list[index * 3], list[index * 3 + 1], list[index * 3 + 2]);
 			}
 			GL.End();
 			// The front faces are then drawn only where that bit is unset, and every fragment
@@ -285,10 +281,10 @@ public class CGLG_ObjSelCube : IGLGeometry, IDisposable
 			GL.Begin(BeginMode.Triangles);
 			for (int l = 0; l < 24; l++)
 			{
-				ushort num8 = list3[l + 60];
-				uint num9 = list2[num8];
-				GL.Color4((byte)(num9 & 0xFF), (byte)((num9 >> 8) & 0xFF), (byte)((num9 >> 16) & 0xFF), (byte)((num9 >> 24) & 0xFF));
-				GL.Vertex3(list[num8 * 3], list[num8 * 3 + 1], list[num8 * 3 + 2]);
+				ushort index = list3[l + 60];
+				uint rgba = list2[index];
+				GL.Color4((byte)(rgba & 0xFF), (byte)((rgba >> 8) & 0xFF), (byte)((rgba >> 16) & 0xFF), (byte)((rgba >> 24) & 0xFF));
+				GL.Vertex3(list[index * 3], list[index * 3 + 1], list[index * 3 + 2]);
 			}
 			GL.End();
 			GL.Disable(EnableCap.StencilTest);
@@ -310,7 +306,6 @@ public class CGLG_ObjSelCube : IGLGeometry, IDisposable
 		}
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public override bool IsTranslucent()
 	{
 		return false;
@@ -329,7 +324,7 @@ public class CGLG_ObjSelCube : IGLGeometry, IDisposable
 			// YRot is in steps of PI/8, for example YRot 4 gives a 90 degree turn. The rotation is
 			// applied before the translation, so the cube turns about the object's own origin;
 			// only entrances are rotated.
-			m_PosMatrix = Matrix4.Mult(Matrix4.CreateRotationY((float)((double)m_SelObject.YRot * Math.PI / 8.0)), m_PosMatrix);
+			m_PosMatrix = Matrix4.Mult(Matrix4.CreateRotationY((float)(m_SelObject.YRot * Math.PI / 8.0)), m_PosMatrix);
 		}
 	}
 
@@ -363,8 +358,7 @@ public class CGLG_ObjSelCube : IGLGeometry, IDisposable
 			GL.DrawElements(BeginMode.Lines, 24, DrawElementsType.UnsignedByte, IntPtr.Zero);
 			// Offsets are byte offsets into the element buffer and match the index layout: lines
 			// start at 0, faces at 24, column at 60.
-			IntPtr indices = new IntPtr(24);
-			GL.DrawElements(BeginMode.Triangles, 36, DrawElementsType.UnsignedByte, indices);
+			GL.DrawElements(BeginMode.Triangles, 36, DrawElementsType.UnsignedByte, new IntPtr(24));
 			GL.Enable(EnableCap.StencilTest);
 			GL.Enable(EnableCap.CullFace);
 			GL.CullFace(CullFaceMode.Front);
@@ -372,15 +366,13 @@ public class CGLG_ObjSelCube : IGLGeometry, IDisposable
 			GL.DepthMask(false);
 			GL.StencilFunc(StencilFunction.Always, 1, 1);
 			GL.StencilOp(StencilOp.Keep, StencilOp.Keep, StencilOp.Replace);
-			indices = new IntPtr(60);
-			GL.DrawElements(BeginMode.Triangles, 24, DrawElementsType.UnsignedByte, indices);
+			GL.DrawElements(BeginMode.Triangles, 24, DrawElementsType.UnsignedByte, new IntPtr(60));
 			GL.CullFace(CullFaceMode.Back);
 			GL.ColorMask(true, true, true, true);
 			GL.DepthMask(true);
 			GL.StencilFunc(StencilFunction.Notequal, 1, 1);
 			GL.StencilOp(StencilOp.Zero, StencilOp.Zero, StencilOp.Zero);
-			indices = new IntPtr(60);
-			GL.DrawElements(BeginMode.Triangles, 24, DrawElementsType.UnsignedByte, indices);
+			GL.DrawElements(BeginMode.Triangles, 24, DrawElementsType.UnsignedByte, new IntPtr(60));
 			GL.Disable(EnableCap.StencilTest);
 			GL.Disable(EnableCap.CullFace);
 		}
@@ -392,7 +384,7 @@ public class CGLG_ObjSelCube : IGLGeometry, IDisposable
 	/// Only the managed path releases the GL objects. There is no finalizer, and GL names must be
 	/// deleted on a thread that holds the context.
 	/// </summary>
-	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+	protected virtual void Dispose(bool disposing)
 	{
 		if (disposing)
 		{
