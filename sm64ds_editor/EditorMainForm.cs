@@ -1398,7 +1398,7 @@ namespace sm64ds_editor
 
 			// The skybox model's scale factor is divided by 75. The level model below uses its
 			// scale factor without this division.
-			float scalefactor = (float)m_SkyboxModel.m_ScaleFactor / 75;
+			float scalefactor = m_SkyboxModel.m_ScaleFactor / 75;
 			for (int i = 0; i < nbmodelchunks; i++)
 			{
 				modelchunk = m_SkyboxModel.m_ModelChunks[i];
@@ -1430,7 +1430,7 @@ namespace sm64ds_editor
 			CBMD.CMatPolyPair matpolypair = null;
 			int nbmatpps;
 
-			float scalefactor = (float)m_LevelModel.m_ScaleFactor;
+			float scalefactor = m_LevelModel.m_ScaleFactor;
 
 			for (int i = 0; i < nbmodelchunks; i++)
 			{
@@ -1851,8 +1851,8 @@ namespace sm64ds_editor
 							dx = -dx;
 
 						// Orbit speed is 0.002 rad per pixel. Both angles are clamped to one turn.
-						m_CamRotation.X = (float)(m_CamRotation.X - dx*0.002f);
-						m_CamRotation.Y = (float)(m_CamRotation.Y - dy*0.002f);
+						m_CamRotation.X = m_CamRotation.X - dx*0.002f;
+						m_CamRotation.Y = m_CamRotation.Y - dy*0.002f;
 						Helper.ClampRotation (ref m_CamRotation.X, (float)(Math.PI*2));
 						Helper.ClampRotation (ref m_CamRotation.Y, (float)(Math.PI*2));
 					}
@@ -1880,13 +1880,13 @@ namespace sm64ds_editor
 						if (m_UpsideDown)
 							dx = -dx;
 						
-						m_SelectedObj.YRot = (float)(m_SelectedObj.YRot + dx*0.05f);
+						m_SelectedObj.YRot = m_SelectedObj.YRot + dx*0.05f;
 						// Y rotation is kept in [-8, 8) by adding or removing 16, so repeated
 						// drags never build up large values.
 						if (m_SelectedObj.YRot >= 8)
-							m_SelectedObj.YRot = (float)(-16 + m_SelectedObj.YRot);
+							m_SelectedObj.YRot = -16 + m_SelectedObj.YRot;
 						else if (m_SelectedObj.YRot < -8)
-							m_SelectedObj.YRot = (float)(16 + m_SelectedObj.YRot);
+							m_SelectedObj.YRot = 16 + m_SelectedObj.YRot;
 
 						m_ObjCubesList[m_SelectedObj.m_UniqueID & 0xFF000000].Update ((int) (m_SelectedObj.m_UniqueID & 0xFFFFFF));
 
@@ -1910,8 +1910,8 @@ namespace sm64ds_editor
 						                      Math.Cos(m_CamRotation.Y) +
 						                      dist.Y*Math.Sin(m_CamRotation.Y));
 
-						dx *= (float) (m_PixelFactorX*depth);
-						dy *= (float) (-m_PixelFactorY*depth);
+						dx *= m_PixelFactorX*depth;
+						dy *= -m_PixelFactorY*depth;
 
 						float deltaX, deltaZ, deltaY;
 
@@ -1921,11 +1921,11 @@ namespace sm64ds_editor
 						deltaZ = dx*(float)Math.Cos(m_CamRotation.X) +
 								 dy*(float)Math.Sin(m_CamRotation.Y)*(float)Math.Sin(m_CamRotation.X);
 
-						m_SelectedObj.XPos = (float)(m_SelectedObj.XPos + deltaX);
-						m_SelectedObj.YPos = (float)(m_SelectedObj.YPos + deltaY);
+						m_SelectedObj.XPos = m_SelectedObj.XPos + deltaX;
+						m_SelectedObj.YPos = m_SelectedObj.YPos + deltaY;
 						// Z is subtracted because deltaZ was built with the opposite sign to the
 						// world Z axis. The arrow-key path uses the same formula.
-						m_SelectedObj.ZPos = (float)(m_SelectedObj.ZPos - deltaZ);
+						m_SelectedObj.ZPos = m_SelectedObj.ZPos - deltaZ;
 
 						m_ObjCubesList[m_SelectedObj.m_UniqueID & 0xFF000000].Update ((int) (m_SelectedObj.m_UniqueID & 0xFFFFFF));
 
@@ -2014,22 +2014,12 @@ namespace sm64ds_editor
 			{
 				foreach (TreeNode node in e.Node.Nodes)
 				{
-					byte toggle;
-					if (e.Node.Checked && node.Checked)
-						toggle = 1;
-					else
-						toggle = 0;
-					(node.Tag as IGLGeometry).Toggle ((toggle != 0));
+					(node.Tag as IGLGeometry).Toggle (e.Node.Checked && node.Checked);
 				}
 			}
 			if (e.Node.Level == 1)
 			{
-				byte toggle;
-				if (e.Node.Checked && e.Node.Parent.Checked)
-					toggle = 1;
-				else
-					toggle = 0;
-				(e.Node.Tag as IGLGeometry).Toggle ((toggle != 0));
+				(e.Node.Tag as IGLGeometry).Toggle (e.Node.Checked && e.Node.Parent.Checked);
 			}
 
 			glc3DView.Refresh ();
@@ -2208,8 +2198,8 @@ namespace sm64ds_editor
 				                      Math.Cos (m_CamRotation.Y) +
 				                      dist.Y*Math.Sin (m_CamRotation.Y));
 
-				dx *= (float) (m_PixelFactorX*depth);
-				dy *= (float) (-m_PixelFactorY*depth);
+				dx *= m_PixelFactorX*depth;
+				dy *= -m_PixelFactorY*depth;
 
 				float deltaX, deltaZ, deltaY;
 
@@ -2219,9 +2209,9 @@ namespace sm64ds_editor
 				deltaZ = (float)(dx * Math.Cos (m_CamRotation.X)
 				                        + dy * Math.Sin (m_CamRotation.Y) * Math.Sin (m_CamRotation.X));
 
-				m_SelectedObj.XPos = (float) (m_SelectedObj.XPos + deltaX);
-				m_SelectedObj.YPos = (float) (m_SelectedObj.YPos + deltaY);
-				m_SelectedObj.ZPos = (float) (m_SelectedObj.ZPos - deltaZ);
+				m_SelectedObj.XPos = m_SelectedObj.XPos + deltaX;
+				m_SelectedObj.YPos = m_SelectedObj.YPos + deltaY;
+				m_SelectedObj.ZPos = m_SelectedObj.ZPos - deltaZ;
 
 				moved = true;
 			}
@@ -2286,7 +2276,7 @@ namespace sm64ds_editor
 			}
 			finally
 			{
-				(pic as IDisposable).Dispose ();
+				pic.Dispose ();
 				Marshal.FreeHGlobal (pixels);
 			}
 
