@@ -70,22 +70,16 @@ namespace ff3
                 return;
             }
 
-            FileInfo fi8 = new FileInfo(txbFile1.Text.Trim());
-            FileInfo fi10 = new FileInfo(txbFile2.Text.Trim());
-
             strFile8 = txbFile1.Text.Trim();
             strFile10 = txbFile2.Text.Trim();
 
             dtbMain.Rows.Clear();
 
-            bFont8 = new byte[(int)(fi8.Length - 1) + 1];
-            bFont10 = new byte[(int)(fi10.Length - 1) + 1];
-
             bFont8 = File.ReadAllBytes(strFile8);
             bFont10 = File.ReadAllBytes(strFile10);
 
-            b8 = new byte[(iLength8 - 1) + 1];
-            b10 = new byte[(iLength10 - 1) + 1];
+            b8 = new byte[iLength8];
+            b10 = new byte[iLength10];
             i = iStart8;
             k = iStart10;
             // Codes 33 to 255 without the six special codes give 217 rows. Glyphs sit back to
@@ -133,7 +127,6 @@ namespace ff3
         private bool Is_Special(Int16 i)
         {
             bool functionReturnValue = false;
-            functionReturnValue = false;
             switch (i)
             {
                 case 0x7f:		//127
@@ -229,8 +222,6 @@ namespace ff3
             DataRow dr = ((DataRowView)dgvMain.CurrentRow.DataBoundItem).Row;
             byte[] b8, b10;
             imgFont img8, img10;
-            b8 = new byte[(iLength8 - 1) + 1];
-            b10 = new byte[(iLength10 - 1) + 1];
             //Get 8 Font Data
             b8 = ucl8._Gen_Out();
             //Write 8 Font Data

@@ -112,10 +112,8 @@ namespace ff3
 			imgBox.Image = Gen_Graph();
 			if (old != null)
 				old.Dispose();
-			Panel np;
 			string strTxt = "";
-			foreach (Panel np_loopVariable in Panel1.Controls) {
-				np = np_loopVariable;
+			foreach (Panel np in Panel1.Controls) {
 				if (np.BackColor == Color.Black) {
 					strTxt += "1";
 				} else {
