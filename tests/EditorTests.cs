@@ -11,7 +11,7 @@ using sm64ds_editor;
 using Xunit;
 
 /// <summary>
-/// The level editor's jobs (10-22) on the level of LevelRom, opened as the program opens it.
+/// The level editor on the level of LevelRom, opened as the program opens it.
 /// Colours read back (RGBA bytes as a uint, red lowest): sky vr01 cyan, vr02 magenta, the wall
 /// green, standard cubes red, simple cubes blue.
 /// </summary>

@@ -10,8 +10,8 @@ using ff3;
 using Xunit;
 
 /// <summary>
-/// frmEditFont jobs 5-9 on two made-up font files of 217 glyphs: 8 bytes each from 0x44 and 15
-/// bytes each from 0x4B, filled with fixed random bytes.
+/// frmEditFont: load, select, edit, Update and Save on two made-up font files of 217 glyphs: 8
+/// bytes each from 0x44 and 15 bytes each from 0x4B, filled with fixed random bytes.
 /// </summary>
 public class FrmEditFontTests : IDisposable
 {
