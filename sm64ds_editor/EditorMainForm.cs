@@ -2102,7 +2102,7 @@ namespace sm64ds_editor
 
 		private void tbcObjTypeTabs_SelectedIndexChanged (object sender, EventArgs e)
 		{
-			int tmp = -1;
+			int tmp = NO_OBJ_TYPE;
 			// These tab indices are only handled while the Objects tab (left panel index 1) is
 			// active.
 			if (tbcLeftPanel.SelectedIndex != 1)
