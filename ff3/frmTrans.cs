@@ -721,7 +721,7 @@ namespace ff3
 		/// </summary>
 		private string Add_Space(string str, ref byte[] b)
 		{
-			b = new byte[checked((int)Math.Round((double)str.Length / 2.0) + 1)];
+			b = new byte[checked((int)Math.Round(str.Length / 2.0) + 1)];
 			string spaced = "";
 			int count = 0;
 			short last = checked((short)(str.Length - 2));
@@ -765,7 +765,7 @@ namespace ff3
 						this.lStart = 0L;
 						int rowIndex = 0;
 						int firstAt = 0;
-						long length = (long)this.bFile.Length;
+						long length = this.bFile.Length;
 						for (long pos = 0L; pos <= length; pos += 1L)
 						{
 							if (this.bFile[(int)pos] == 204 & this.bFile[(int)(pos + 1L)] == 204)
@@ -797,7 +797,7 @@ namespace ff3
 						// firstAt is the marker position plus 2, so adding 10 lands on the next
 						// 12-byte table entry's marker.
 						long start = firstAt + 10;
-						length = (long)this.bFile.Length;
+						length = this.bFile.Length;
 						for (long pos = start; pos <= length; pos += 12L)
 						{
 							if (pos > this.lStart)
@@ -922,13 +922,13 @@ namespace ff3
 					else
 					{
 						long end;
-						if ((int)rowIndex == this.dtb.Rows.Count - 1)
+						if (rowIndex == this.dtb.Rows.Count - 1)
 						{
 							end = this.bFile.Length - 1;
 						}
 						else
 						{
-							end = Conversions.ToLong(Operators.SubtractObject(this.dtb.Rows[(int)rowIndex + 1]["address"], 1));
+							end = Conversions.ToLong(Operators.SubtractObject(this.dtb.Rows[rowIndex + 1]["address"], 1));
 						}
 						// An unedited entry copies its original bytes from its address through one
 						// byte before the next address, inclusive. This includes the byte that the
@@ -943,7 +943,7 @@ namespace ff3
 					this.Long_to_Byte(ref output, Conversions.ToInteger(dataRow["at"]), length);
 					// length is both the next write offset and, at the end, the output length.
 					length += bSource.Length;
-					rowIndex = (short)((int)rowIndex + 1);
+					rowIndex = (short)(rowIndex + 1);
 				}
 				FileStream fileStream = new FileStream(this.strOut, FileMode.Create);
 				fileStream.Write(output, 0, (int)length);
@@ -1035,7 +1035,7 @@ namespace ff3
 				this.lStart = 0L;
 				int rowIndex = 0;
 				int firstAt = 0;
-				long length = (long)this.bFile.Length;
+				long length = this.bFile.Length;
 				for (long pos = 0L; pos <= length; pos += 1L)
 				{
 					if (this.bFile[(int)pos] == 204 & this.bFile[(int)(pos + 1L)] == 204)
@@ -1195,7 +1195,7 @@ namespace ff3
 				string countText;
 				if (blnHex)
 				{
-					countText = Conversions.ToString((double)str.Length / 2.0);
+					countText = Conversions.ToString(str.Length / 2.0);
 				}
 				else
 				{
