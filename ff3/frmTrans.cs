@@ -797,7 +797,6 @@ namespace ff3
 						// firstAt is the marker position plus 2, so adding 10 lands on the next
 						// 12-byte table entry's marker.
 						long start = firstAt + 10;
-						length = this.bFile.Length;
 						for (long pos = start; pos <= length; pos += 12L)
 						{
 							if (pos > this.lStart)
